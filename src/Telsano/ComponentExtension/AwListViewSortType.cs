@@ -1,0 +1,13 @@
+namespace Telsano.ComponentExtension
+{
+	/// <summary>
+	/// ソートの順序の決め方
+	/// </summary>
+	public enum AwListViewSortType
+	{
+		Toggle,
+		Ascending,
+		Descending,
+		None
+	}
+}

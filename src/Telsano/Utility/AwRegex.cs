@@ -1,0 +1,9 @@
+using System;
+
+namespace Telsano.Utility
+{
+	public class AwRegex
+	{
+		public static string ConvertToEscapedRegexText(string text) { throw new NotImplementedException(); }
+	}
+}
