@@ -10,7 +10,7 @@ namespace Tests
 {
 	public class MailTests
 	{
-		const string Subject = "Re: 日本語の件名がとても長い場合は折り返されて複数のエンコードされた語になります 2nd part";
+		const string Subject = "Re: 日本語の件名_a=b?cがとても長い場合は折り返されて複数のエンコードされた語になります 2nd part";
 		const string Body = "本文の一行目\r\n.\r\n..two dots\r\n.one dot\r\nlast line ñ é";
 		const string AttachName = "長い日本語のファイル名をつけた添付ファイル・テスト用 データ.bin";
 
@@ -209,6 +209,9 @@ namespace Tests
 			Assert.Equal("name=\"plain.txt\"", AwMessageProcessing.ConvertToFoldedEncodedParameter("name=\"plain.txt\"", Encoding.UTF8, AwHeaderEncodingType.RFC2231));
 			Assert.Equal("name*=utf-8''%C3%A9%20x.txt", AwMessageProcessing.ConvertToFoldedEncodedParameter("name=\"é x.txt\"", Encoding.UTF8, AwHeaderEncodingType.RFC2231));
 			Assert.Null(AwMessageProcessing.ConvertToAddressArray(" , "));
+			AwBodyWrite unreadable = new AwBodyWrite();
+			unreadable.AddPartMessage(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bin"), AwContentTransferEncodingType.Base64);
+			Assert.Null(unreadable.PartMessages);
 
 			Assert.Equal("..\r\nx\r\n...y\r\n..", AwMessageProcessing.ConvertToDoubleDotStart(".\r\nx\r\n..y\r\n."));
 			Assert.Equal(".\r\nx\r\n..y\r\n.z", AwMessageProcessing.ConvertToSingleDotStart("..\r\nx\r\n...y\r\n.z"));
