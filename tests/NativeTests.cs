@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
+using Telsano.ComponentExtension;
+using Telsano.Dialup;
+using Telsano.IO;
 using Telsano.Setting;
 
 namespace Tests
@@ -30,6 +34,73 @@ namespace Tests
 			finally
 			{
 				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void FolderDialogGivesInitialDirectoryElseDesktop()
+		{
+			string home = Environment.GetEnvironmentVariable("HOME");
+			string dir = Path.Combine(Path.GetTempPath(), "home" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				Environment.SetEnvironmentVariable("HOME", dir);
+				var dialog = new AwFolderDialog();
+				Assert.Equal(dir, dialog.GetDirectory("Select", "Please select a destination folder.", ""));
+				Directory.CreateDirectory(Path.Combine(dir, "Desktop"));
+				Assert.Equal(Path.Combine(dir, "Desktop"), dialog.GetDirectory("Select", "Please select a destination folder.", ""));
+				Assert.Equal(dir, dialog.GetDirectory("Select", "Please select a destination folder.", dir));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HOME", home);
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void DialupConnectsToPhonebookEntries()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "peers" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "provider"), "");
+			File.WriteAllText(Path.Combine(dir, "office"), "");
+			try
+			{
+				Environment.SetEnvironmentVariable("WINAPI_PHONEBOOK", dir);
+				var dialup = new AwDialup();
+				Assert.Equal(new[] { "office", "provider" }, dialup.EntryNames);
+				Assert.False(dialup.Connect("nowhere"));
+				Assert.True(dialup.Connect("provider"));
+				Assert.True(dialup.Connected);
+				Assert.True(dialup.Close());
+				Assert.False(dialup.Connected);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("WINAPI_PHONEBOOK", null);
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void ListViewSortSorts()
+		{
+			using (var listView = new ListView())
+			{
+				listView.View = View.Details;
+				listView.Columns.Add("Name");
+				listView.Columns.Add("Mail address");
+				listView.Items.Add(new ListViewItem(new[] { "b", "a@x" }));
+				listView.Items.Add(new ListViewItem(new[] { "a", "c@x" }));
+				listView.Items.Add(new ListViewItem(new[] { "c", "b@x" }));
+				listView.CreateControl();
+				var sort = new AwListViewSort(listView, AwListViewSortType.Toggle);
+				sort.Sort(0, AwListViewColumnType.String);
+				Assert.Equal(new[] { "a", "b", "c" }, new[] { listView.Items[0].Text, listView.Items[1].Text, listView.Items[2].Text });
+				sort.Sort(1);
+				Assert.Equal(new[] { "b", "c", "a" }, new[] { listView.Items[0].Text, listView.Items[1].Text, listView.Items[2].Text });
 			}
 		}
 	}

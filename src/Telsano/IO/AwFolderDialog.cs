@@ -63,7 +63,7 @@ namespace Telsano.IO
 			public Int32 iImage;
 		}
 
-		[InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("00000002-0000-0000-C000-000000000046")]
+		[ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown), Guid("00000002-0000-0000-C000-000000000046")]
 		private interface IMalloc // Originally: // IMalloc : System.IUnknown
 		{
 			// ptr is: IUnknown
