@@ -274,7 +274,7 @@ namespace SolvoZa {
                     } else {
                         // The insert position Length - 2 places the id before the blank line that
                         // ends the part header, which was appended last.
-                        messageBuffer.Insert(messageBuffer.Length - 2, "X-SolvoZa-PartCacheId: " + createCacheMessage_CreateAttachment(headerBuffer.ToString(), enc, htmlCharset) + "\r\n");
+                        messageBuffer.Insert(messageBuffer.Length - 2, "X-SolvoZa-PartCacheId: " + createCacheMessage_CreateAttachment(headerBuffer.ToString().TrimEnd('\n').TrimEnd('\r'), enc, htmlCharset) + "\r\n");
                         messageBuffer.Append("\r\n");
                         if (htmlContentTypeFind == true) {
                             messageBuffer.Append(headerBuffer.ToString() + "\r\n");
@@ -728,7 +728,8 @@ namespace SolvoZa {
             }
             if (isOpenMode == true) {
                 try {
-                    Process.Start(destinationFilePath);
+                    // Mono's shell execute never reaches the opener, so xdg-open gets the full path.
+                    Process.Start("xdg-open", "\"" + System.IO.Path.GetFullPath(destinationFilePath) + "\"");
                 } catch {
                     string message2 = "Cannot open a file.    ";
                     MessageBox.Show(message2, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
