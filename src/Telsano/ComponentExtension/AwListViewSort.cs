@@ -354,7 +354,6 @@ namespace Telsano.ComponentExtension
                                 break;
 
                         }
-                        sortOrder = SortOrder.Ascending;
                     }
 
 				break;
