@@ -32,6 +32,8 @@ namespace DevComponents.DotNetBar
 		public Bar()
 		{
 			this.GripStyle = ToolStripGripStyle.Hidden;
+			// The system renderer paints the BackColor the form gives the bar.
+			this.RenderMode = ToolStripRenderMode.System;
 		}
 
 		public void BeginInit() { }
