@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using SolvoZa;
@@ -26,20 +28,31 @@ namespace Tests
 		const string Nested = "Received: from mx.example.org\n\tby mail.example.com; Wed, 2 Jul 2025 09:30:00 +0530\nReceived: from client by mx.example.org; Wed, 2 Jul 2025 09:29:00 +0530\n" +
 			"From: Carol <carol@example.org>\nTo: bob@example.com\nSubject: Nested\nDate: Wed, 2 Jul 2025 09:00:00 +0900\nContent-Type: multipart/mixed; boundary=\"outer\"\n\n" +
 			"--outer\nContent-Type: multipart/alternative; boundary=\"inner\"\n\n--inner\nContent-Type: text/plain; charset=us-ascii\n\nPlain part\n--inner\nContent-Type: text/html; charset=us-ascii\n\n<p>HTML part</p>\n--inner--\n" +
-			"--outer\nContent-Type: image/png; name=\"p.png\"\nContent-Transfer-Encoding: base64\nContent-Disposition: attachment; filename=\"p.png\"\n\niVBORw0KGgo=\n--outer--\n";
+			"--outer\nContent-Type: multipart/related; boundary=\"inner2\"\n\n--inner2\nContent-Type: image/png; name=\"p.png\"\nContent-Transfer-Encoding: base64\nContent-Disposition: attachment; filename=\"p.png\"\n\niVBORw0KGgo=\n--inner2--\n--outer--\n";
+
+		// The program's folder: under the test host Application.StartupPath is the SDK's folder, so a
+		// fresh folder with a copy of the shipped data file stands in for the exe's.
+		static readonly string Dir = NewDir();
+		static string NewDir()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "solvoza-store-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			File.Copy(Path.Combine(Path.GetDirectoryName(typeof(FormMain).Assembly.Location), "ElementMailDatabase.mdb"), Path.Combine(dir, "ElementMailDatabase.mdb"));
+			return dir;
+		}
 
 		public MessageStoreTests()
 		{
-			// What Program and FormMain do at start: the data folders beside the exe (paths joined with
-			// backslashes, as AppCommon builds them), and md1tbl/md2tbl opened into AppCommon. Under the
-			// test host Application.StartupPath is the SDK's folder, so the exe's own folder is used.
-			string dir = Path.GetDirectoryName(typeof(AppCommon).Assembly.Location);
-			AppCommon.AppSrcMessagePath = dir + @"\SrcMessage";
-			AppCommon.AppCachePath = dir + @"\Cache";
-			AppCommon.AppWorkSpacePath = dir + @"\WorkSpace";
-			AppCommon.DataFileName = dir + @"\ElementMailDatabase.mdb";
+			// What Program and FormMain do at start, on AppCommon's backslash-joined paths: the data
+			// folders made, then md1tbl and md2tbl opened by the main window's Load.
+			AppCommon.AppSrcMessagePath = Dir + @"\SrcMessage";
+			AppCommon.AppCachePath = Dir + @"\Cache";
+			AppCommon.AppWorkSpacePath = Dir + @"\WorkSpace";
+			AppCommon.DataFileName = Dir + @"\ElementMailDatabase.mdb";
 			foreach (string p in new[] { AppCommon.AppSrcMessagePath, AppCommon.AppCachePath, AppCommon.AppWorkSpacePath })
 				Directory.CreateDirectory(p);
+			using (FormMain main = new FormMain())
+				typeof(Form).GetMethod("OnLoad", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { EventArgs.Empty });
 			AppCommon.CharsetEnc = Encoding.ASCII;
 		}
 
@@ -75,9 +88,17 @@ namespace Tests
 		static Timer Answer(Func<Form, bool> act)
 		{
 			Timer t = new Timer { Interval = 200 };
-			t.Tick += (s, e) => { foreach (Form f in Application.OpenForms) if (act(f)) { t.Stop(); break; } };
+			t.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) if (act(f)) { t.Stop(); break; } };
 			t.Start();
 			return t;
+		}
+		// Runs act, closing each message box that it shows; gives their captions.
+		static List<string> Boxes(Action act)
+		{
+			List<string> shown = new List<string>();
+			using (Answer(f => { if (f.GetType().Name == "MessageBoxForm") { shown.Add(f.Text); f.Close(); } return false; }))
+				act();
+			return shown;
 		}
 
 		[Fact]
@@ -112,12 +133,12 @@ namespace Tests
 			Assert.False(AppCommon.GetSrcMessageCacheExists(id, true));
 			Assert.Throws<ArgumentException>(() => AppCommon.GetSrcMessagePartCachePath(@"..\" + PartId(m, 1)));
 
-			// nested multipart with Received fields: one flat list of parts under the root boundary
+			// nested multiparts, the last one closing the message, with Received fields: one flat list of parts under the root boundary
 			id = Store(Nested);
 			Assert.Null(AppCommon.GetSrcMessageEncoding(id, true));
 			m = Cache(id);
 			Assert.DoesNotContain("inner", m.BodyText);
-			Assert.Equal(new[] { "1", "1", "0" }, m.Body.PartMessages.Select(p => p.Header.GetFieldValue("X-SolvoZa-NestLevel")));
+			Assert.Equal(new[] { "1", "1", "1" }, m.Body.PartMessages.Select(p => p.Header.GetFieldValue("X-SolvoZa-NestLevel")));
 			Assert.Equal("Plain part", m.Body.DisplayText);
 			Assert.Equal("<p>HTML part</p>", PartFile(PartId(m, 1)));
 			Assert.Equal("iVBORw0KGgo=", PartFile(PartId(m, 2)));
@@ -207,11 +228,12 @@ namespace Tests
 			string path = Environment.GetEnvironmentVariable("PATH");
 			Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
 			try {
-				Guid id = Store(Multi);
-				AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "a.bin"));
-				AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "q.txt"));
-				Guid nested = Store(Nested);
-				AppCommon.OpenAttachment(nested, true, Tag(nested, Guid.NewGuid(), "1-HTML.htm"));
+				Guid id = Store(Multi), nested = Store(Nested);
+				Assert.Empty(Boxes(() => {
+					AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "a.bin"));
+					AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "q.txt"));
+					AppCommon.OpenAttachment(nested, true, Tag(nested, Guid.NewGuid(), "1-HTML.htm"));
+				}));
 				Assert.Equal(new byte[] { 0, 1, 2, 255 }, File.ReadAllBytes(AppCommon.AppWorkSpacePath + @"\a.bin"));
 				Assert.Equal("caf\u00e9 = ok", File.ReadAllText(AppCommon.AppWorkSpacePath + @"\q.txt", Encoding.UTF8));
 				Assert.Equal("<p>HTML part</p>", File.ReadAllText(AppCommon.AppWorkSpacePath + @"\1-HTML.htm"));
@@ -246,15 +268,7 @@ namespace Tests
 		public void OpenAttachment_PartThatCannotBeDecodedGivesMessageBox()
 		{
 			Guid id = Store(Single.Replace("s.bin", "bad.bin") + "@@ not base64 @@\n");
-			string shown = null;
-			using (Answer(f => {
-				if (f.GetType().Name != "MessageBoxForm") return false;
-				shown = f.Text;
-				f.Close();
-				return true;
-			}))
-				AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "bad.bin"));
-			Assert.Equal("Element Mail", shown);
+			Assert.Equal(new[] { "Element Mail" }, Boxes(() => AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "bad.bin"))));
 			Assert.False(File.Exists(AppCommon.AppWorkSpacePath + @"\bad.bin"));
 		}
 

@@ -237,6 +237,13 @@ namespace SolvoZa {
                             messageBuffer.Append(readLine + "\r\n");
                             break;
                         }
+                        // When the nested multipart was the last part, this level closes here.
+                        if (readLine == "--" + currentBoundary + "--") {
+                            if (rootBoundary == currentBoundary) {
+                                messageBuffer.Append(readLine + "\r\n");
+                            }
+                            return;
+                        }
                     }
                 } else {
                     messageBuffer.Append(headerBuffer.ToString());
