@@ -35,7 +35,7 @@ namespace Tests
 		}
 
 		[Theory]
-		[InlineData("", false, false, false)]
+		[InlineData("HELO", false, false, false)]
 		[InlineData("PLAIN", false, false, false)]
 		[InlineData("LOGIN", false, true, false)]
 		[InlineData("CRAM-MD5", false, false, true)]
@@ -61,7 +61,7 @@ namespace Tests
 			File.Delete(file);
 
 			var smtp = Smtp(smtpSsl, Pass);
-			smtp.Auth = mechanism != "";
+			smtp.Auth = mechanism != "HELO";
 			smtp.AuthPlain = mechanism == "PLAIN";
 			smtp.AuthLogin = mechanism == "LOGIN";
 			smtp.AuthCramMd5 = mechanism == "CRAM-MD5";
