@@ -210,11 +210,13 @@ namespace SolvoZa
 				// that now sits there. If the list becomes empty, Count - 1 is -1, which clears
 				// the selection.
 				int num = target.SelectedIndices[0];
+				// The selected items are taken first: Mono's ListBox does not shift the selection
+				// when an item is removed, so SelectedItems is wrong after the first removal.
+				object[] selectedItems = new object[selectedItemsCount];
+				target.SelectedItems.CopyTo(selectedItems, 0);
 				for (int i = 0; i < selectedItemsCount; i++)
 				{
-					// Index 0 is removed each time because every removal shifts the remaining
-					// selected items forward.
-					target.Items.Remove(target.SelectedItems[0]);
+					target.Items.Remove(selectedItems[i]);
 				}
 				bool flag2 = num < target.Items.Count;
 				if (flag2)
