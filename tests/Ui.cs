@@ -82,14 +82,21 @@ namespace Tests
 			return f => f.DialogResult = result;
 		}
 
-		/// <summary>Mono's own open-file dialog: the names go into the "File name:" box, then Open.</summary>
+		/// <summary>
+		/// Mono's own open-file dialog: the files' folder, then their names, go into the "File name:"
+		/// box, each with Open (it opens in the last folder it kept, which may be gone).
+		/// </summary>
 		public static Action<Form> PickFiles(params string[] paths)
 		{
 			return f =>
 			{
 				Label label = f.Controls.OfType<Label>().First(l => l.Text == "File name:");
-				f.Controls.OfType<ComboBox>().First(c => c.Top == label.Top).Text = string.Join(" ", paths.Select(p => "\"" + p + "\""));
-				f.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+				ComboBox name = f.Controls.OfType<ComboBox>().First(c => c.Top == label.Top);
+				Button open = f.Controls.OfType<Button>().First(b => b.Text == "Open");
+				name.Text = Path.GetDirectoryName(paths[0]);
+				open.PerformClick();
+				name.Text = string.Join(" ", paths.Select(p => "\"" + p + "\""));
+				open.PerformClick();
 			};
 		}
 	}
