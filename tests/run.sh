@@ -6,4 +6,10 @@ export MONO_IOMAP=all
 . tests/servers/servers.sh
 trap 'servers_stop || true' EXIT
 servers_start
-xvfb-run -a dotnet test SolvoZa.slnx
+log=$(mktemp)
+rc=0
+xvfb-run -a dotnet test SolvoZa.slnx 2>&1 | tee "$log" || rc=$?
+# The closing line in the plain form: "N passed, N failed".
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\),.*/\2 passed, \1 failed/p' "$log"
+rm -f "$log"
+exit $rc
