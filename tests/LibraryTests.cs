@@ -64,10 +64,10 @@ namespace Tests
 		[InlineData("hello world foo", true, false, "hello \r\nworld foo")]
 		[InlineData("hello world foo", false, false, "hello worl\r\nd foo")]
 		[InlineData("abcdefghijklmnopqrstuvwxyz", true, false, "abcdefghij\r\nklmnopqrst\r\nuvwxyz")]
-		[InlineData("line one\r\nline two", false, false, "line one\r\nline two")]
-		[InlineData("line one\r\nline two", false, true, "line oneli\r\nne two")]
-		[InlineData("line one\r\nline two", true, true, "line one\r\nline two")]
-		[InlineData("abcdefghij\r\nxyz\r\n", true, false, "abcdefghij\r\nxyz\r\n")]
+		[InlineData("line one\nline two", false, false, "line one\nline two")]
+		[InlineData("line one\nline two", false, true, "line oneli\r\nne two")]
+		[InlineData("line one\nline two", true, true, "line one\r\nline two")]
+		[InlineData("abcdefghij\nxyz\n", true, false, "abcdefghij\nxyz\n")]
 		[InlineData("abc d", true, false, "abc d")]
 		public void TextAdjust(string src, bool wordWrap, bool deleteNewLine, string expected)
 		{

@@ -65,7 +65,8 @@ namespace Telsano.Text
 			{
 				int tmpType;
 				int tmpAveByte;
-				// "\r" and "\n" are NL, so a CRLF is one run.
+				// Only "\n" is NL; a "\r" in front of it falls under Other, so a CRLF becomes two
+				// separate runs.
 				string tmpString = srcText.Substring(i, 1);
 
 				if(ascii.Match(tmpString).Value != "")
@@ -83,7 +84,7 @@ namespace Telsano.Text
 				}
 				else
 				{
-					if(tmpString == "\n" || tmpString == "\r")
+					if(tmpString == "\n")
 					{
 						tmpType = (int)textType.NL;
 						tmpAveByte = 0;
