@@ -300,27 +300,21 @@ namespace Tests
 			Assert.Equal(0, sort.ColumnIndex);
 		}
 
-		// Answers Mono's file dialog titled so from the UI thread's message loop, as its user
-		// would: types the name ("": the offered one; null: Cancel) and presses the accept button.
-		private static void answerDialog(string title, string fileName)
+		// Answers Mono's file dialog as its user would: types the name ("": the offered one;
+		// null: Cancel) and presses the accept button.
+		private static Action<Form> fileName(string name)
 		{
-			var timer = new System.Windows.Forms.Timer { Interval = 200 };
-			timer.Tick += (s, e) =>
+			return dialog =>
 			{
-				Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Text == title);
-				if (dialog == null)
-					return;
-				timer.Dispose();
-				if (fileName == null)
+				if (name == null)
 				{
 					((Button)dialog.CancelButton).PerformClick();
 					return;
 				}
-				if (fileName != "")
-					dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+				if (name != "")
+					dialog.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = name;
 				((Button)dialog.AcceptButton).PerformClick();
 			};
-			timer.Start();
 		}
 
 		[Fact]
@@ -329,21 +323,26 @@ namespace Tests
 			File.WriteAllText(Path.Combine(_dir, "a.vcf"), "");
 			File.WriteAllText(Path.Combine(_dir, "b.vcf"), "");
 
-			answerDialog("Open", "a.vcf");
-			Assert.Equal(Path.Combine(_dir, "a.vcf"), AwFileDialog.GetOpenFileName("Open", _dir, ""));
-			answerDialog("Open", null);
-			Assert.Equal("", AwFileDialog.GetOpenFileName("Open", _dir, ""));
+			// Each call runs with its dialog answered; the dialog carries the caller's title.
+			T answered<T>(string title, string name, Func<T> call)
+			{
+				using (Replies replies = new Replies(fileName(name)))
+				{
+					T result = call();
+					Assert.Equal(new[] { title }, replies.Captions);
+					return result;
+				}
+			}
 
-			answerDialog("Import", "\"a.vcf\" \"b.vcf\"");
-			Assert.Equal(new[] { "a.vcf", "b.vcf" }, AwFileDialog.GetOpenFileNames("Import", _dir, "vCard files (*.vcf)|*.vcf").Select(Path.GetFileName).OrderBy(n => n));
-			answerDialog("Import", null);
-			Assert.Null(AwFileDialog.GetOpenFileNames("Import", _dir, "vCard files (*.vcf)|*.vcf"));
+			Assert.Equal(Path.Combine(_dir, "a.vcf"), answered("Open", "a.vcf", () => AwFileDialog.GetOpenFileName("Open", _dir, "")));
+			Assert.Equal("", answered("Open", null, () => AwFileDialog.GetOpenFileName("Open", _dir, "")));
+
+			Assert.Equal(new[] { "a.vcf", "b.vcf" }, answered("Import", "\"a.vcf\" \"b.vcf\"", () => AwFileDialog.GetOpenFileNames("Import", _dir, "vCard files (*.vcf)|*.vcf")).Select(Path.GetFileName).OrderBy(n => n));
+			Assert.Null(answered("Import", null, () => AwFileDialog.GetOpenFileNames("Import", _dir, "vCard files (*.vcf)|*.vcf")));
 
 			// The name given by the caller is offered as is.
-			answerDialog("Save", "");
-			Assert.Equal(Path.Combine(_dir, "new.txt"), AwFileDialog.GetSaveFileName("Save", "", Path.Combine(_dir, "new.txt"), ""));
-			answerDialog("Save", null);
-			Assert.Equal("", AwFileDialog.GetSaveFileName("Save", _dir, "new.txt", ""));
+			Assert.Equal(Path.Combine(_dir, "new.txt"), answered("Save", "", () => AwFileDialog.GetSaveFileName("Save", "", Path.Combine(_dir, "new.txt"), "")));
+			Assert.Equal("", answered("Save", null, () => AwFileDialog.GetSaveFileName("Save", _dir, "new.txt", "")));
 		}
 	}
 }

@@ -84,21 +84,14 @@ namespace Tests
 			return new AppPartMessageListViewItemTag { FileName = fileName, Type = r["md2_type"].ToString().Split('\t')[i],
 				Encoding = r["md2_encoding"].ToString().Split('\t')[i], CacheId = r["md2_cacheid"].ToString().Split('\t')[i] };
 		}
-		// Answers the first modal form that act handles, from the dialog's own message loop.
-		static Timer Answer(Func<Form, bool> act)
-		{
-			Timer t = new Timer { Interval = 200 };
-			t.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) if (act(f)) { t.Stop(); break; } };
-			t.Start();
-			return t;
-		}
-		// Runs act, closing each message box that it shows; gives their captions.
+		// Runs act, closing each modal form (a message box) that it shows; gives their captions.
 		static List<string> Boxes(Action act)
 		{
-			List<string> shown = new List<string>();
-			using (Answer(f => { if (f.GetType().Name == "MessageBoxForm") { shown.Add(f.Text); f.Close(); } return false; }))
+			using (Replies replies = new Replies())
+			{
 				act();
-			return shown;
+				return replies.Captions;
+			}
 		}
 
 		[Fact]
@@ -252,13 +245,13 @@ namespace Tests
 		{
 			Guid id = Store(Multi);
 			string target = Path.Combine(Path.GetTempPath(), "saved-" + Guid.NewGuid().ToString("N") + ".bin");
-			using (Answer(f => {
-				if (f.GetType().Name != "DialogForm") return false;
+			using (Replies replies = new Replies(f => {
 				f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle != ComboBoxStyle.DropDownList).Text = target;
 				f.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
-				return true;
-			}))
+			})) {
 				AppCommon.SaveAttachment(id, true, Tag(id, Guid.NewGuid(), "a.bin"));
+				Assert.Equal(new[] { "DialogForm" }, replies.Seen);
+			}
 			Assert.Equal(new byte[] { 0, 1, 2, 255 }, File.ReadAllBytes(target));
 			Assert.False(File.Exists(AppCommon.AppWorkSpacePath + @"\a.bin"));
 			File.Delete(target);

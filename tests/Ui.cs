@@ -111,6 +111,7 @@ namespace Tests
 		private readonly HashSet<Form> _done = new HashSet<Form>();
 		private readonly Timer _timer = new Timer();
 		public readonly List<string> Seen = new List<string>();
+		public readonly List<string> Captions = new List<string>();
 
 		public Replies(params Action<Form>[] steps)
 		{
@@ -129,6 +130,7 @@ namespace Tests
 			}
 			_done.Add(f);
 			Seen.Add(f.GetType().Name);
+			Captions.Add(f.Text);
 			if (Seen.Count <= _steps.Length)
 			{
 				_steps[Seen.Count - 1](f);
