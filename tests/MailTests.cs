@@ -68,6 +68,9 @@ namespace Tests
 				AssertFolded(r.HeaderText);
 				Assert.Contains("=?" + enc.WebName + "?" + fieldType + "?", r.HeaderText);
 				Assert.Equal(Subject, r.Header.Subject);
+				// a run of spaces between non-ASCII words stays inside the encoded-word
+				w.Header.Subject = "日本  語 a  b";
+				Assert.Equal("日本  語 a  b", new AwMessageRead(w.GetMessage(), Encoding.ASCII).Header.Subject);
 				Assert.Equal("山田 太郎 <taro@example.com>", r.Header.From);
 				Assert.Contains("<taro@example.com>", r.HeaderText);
 				Assert.Equal(new[] { "\"鈴木, 一郎\" <ichiro@example.com>", "plain@example.com", "\"Ann Lee\" <ann@example.com>" }, AwMessageProcessing.ConvertToAddressArray(r.Header.To));

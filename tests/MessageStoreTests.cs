@@ -29,6 +29,10 @@ namespace Tests
 			"From: Carol <carol@example.org>\nTo: bob@example.com\nSubject: Nested\nDate: Wed, 2 Jul 2025 09:00:00 +0900\nContent-Type: multipart/mixed; boundary=\"outer\"\n\n" +
 			"--outer\nContent-Type: multipart/alternative; boundary=\"inner\"\n\n--inner\nContent-Type: text/plain; charset=us-ascii\n\nPlain part\n--inner\nContent-Type: text/html; charset=us-ascii\n\n<p>HTML part</p>\n--inner--\n" +
 			"--outer\nContent-Type: multipart/related; boundary=\"inner2\"\n\n--inner2\nContent-Type: image/png; name=\"p.png\"\nContent-Transfer-Encoding: base64\nContent-Disposition: attachment; filename=\"p.png\"\n\niVBORw0KGgo=\n--inner2--\n--outer--\n";
+		const string Deep = "Content-Type: multipart/mixed; boundary=\"L0\"\n\n--L0\nContent-Type: multipart/mixed; boundary=\"L1\"\n\n--L1\nContent-Type: multipart/alternative; boundary=\"L2\"\n\n" +
+			"--L2\nContent-Type: text/plain; charset=us-ascii\n\nDeep text.\n--L2\nContent-Type: text/html; charset=us-ascii\n\n<p>Deep html.</p>\n--L2--\n" +
+			"--L1\nContent-Type: application/octet-stream; name=\"deep.bin\"\nContent-Transfer-Encoding: base64\n\nAAECAw==\n--L1--\n" +
+			"--L0\nContent-Type: application/octet-stream; name=\"top.bin\"\nContent-Transfer-Encoding: base64\n\nBAUGBw==\n--L0--\n";
 
 		// The program's folder: under the test host Application.StartupPath is the SDK's folder, so a
 		// fresh folder with a copy of the shipped data file stands in for the exe's.
@@ -136,6 +140,14 @@ namespace Tests
 			Assert.Equal("<p>HTML part</p>", PartFile(PartId(m, 1)));
 			Assert.Equal("iVBORw0KGgo=", PartFile(PartId(m, 2)));
 			Assert.True(AppCommon.GetSrcMessageCacheExists(id, true));
+
+			// two levels deep, then a part of the root after it
+			id = Store(Deep);
+			m = Cache(id);
+			Assert.Equal(new[] { "2", "2", "1", "0" }, m.Body.PartMessages.Select(p => p.Header.GetFieldValue("X-SolvoZa-NestLevel")));
+			Assert.Equal("AAECAw==", PartFile(PartId(m, 2)));
+			AppCommon.SetupMdbDataFromSrcMessage(id, true, Enc(id), Guid.NewGuid());
+			Assert.Equal("1-HTML.htm\tdeep.bin\ttop.bin", Md2(id)["md2_filename"]);
 		}
 
 		[Fact]

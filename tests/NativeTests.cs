@@ -76,6 +76,12 @@ namespace Tests
 				Assert.True(dialup.Connected);
 				Assert.True(dialup.Close());
 				Assert.False(dialup.Connected);
+
+				// a phonebook folder that doesn't exist acts as an empty phonebook
+				Environment.SetEnvironmentVariable("WINAPI_PHONEBOOK", Path.Combine(dir, "missing"));
+				dialup = new AwDialup();
+				Assert.Null(dialup.EntryNames);
+				Assert.False(dialup.Connect("office"));
 			}
 			finally
 			{

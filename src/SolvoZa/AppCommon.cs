@@ -234,7 +234,7 @@ namespace SolvoZa {
                     for (; 0 <= sr.Peek(); ) {
                         readLine = sr.ReadLine();
                         if (readLine == "--" + currentBoundary) {
-                            messageBuffer.Append(readLine + "\r\n");
+                            messageBuffer.Append("--" + rootBoundary + "\r\n");
                             break;
                         }
                         // When the nested multipart was the last part, this level closes here.

@@ -588,7 +588,7 @@ namespace SolvoZa
 			this.buttonBcc.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.buttonBcc.Location = new System.Drawing.Point(344, 319);
 			this.buttonBcc.Name = "buttonBcc";
-			this.buttonBcc.Size = new System.Drawing.Size(55, 21);
+			this.buttonBcc.Size = new System.Drawing.Size(55, 24);
 			this.buttonBcc.TabIndex = 8;
 			this.buttonBcc.Text = "Bcc >";
 			this.buttonBcc.Click += new System.EventHandler(this.buttonBcc_Click);

@@ -383,6 +383,8 @@ static int phonebook(struct dirent ***list)
 	const char *dir = getenv("WINAPI_PHONEBOOK");
 	int n = scandir(dir ? dir : "/etc/ppp/peers", list, peer_file, alphasort);
 
+	if (n < 0)
+		*list = NULL;
 	return n < 0 ? 0 : n;
 }
 

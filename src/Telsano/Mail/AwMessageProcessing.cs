@@ -609,7 +609,7 @@ namespace Telsano.Mail
 			bool lastEncoded = false;
 			foreach (string word in text.Split(' '))
 			{
-				bool encode = !isAscii(word);
+				bool encode = !isAscii(word) || (word == "" && lastEncoded);
 				if (encode && lastEncoded)
 				{
 					tokens[tokens.Count - 1].Text += " " + word;

@@ -56,6 +56,8 @@ namespace Telsano.Utility
             //Loop until the end is requested and 1 second has elapsed
             while (true)
             {
+                // Handles the form's messages, so it is painted while it waits
+                Application.DoEvents();
                 //Sleep not to use CPU time more than necessary
                 Thread.Sleep(10);
                 // The flag alone does not end the loop: a request made before one second has
