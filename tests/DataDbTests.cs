@@ -116,6 +116,21 @@ namespace Tests
 			Assert.Equal("Anna", _ex.GetDataRow(key)["adr_name"]);
 		}
 
+		[Fact]
+		public void ExDataKeyEditAfterSecondFill()
+		{
+			// A second Fill builds the commands again; an edited key is written with the row.
+			fillWithAnn();
+			Assert.True(_ex.Fill("SELECT * FROM adrtbl"));
+			Guid newId = Guid.NewGuid();
+			_ex.GetDataRow(key)["adr_id"] = newId;
+			_ex.GetDataRow(new object[] { newId })["adr_name"] = "Anna";
+			Assert.Equal(AwUpdateRowResult.Succeeded, _ex.UpdateRow(new object[] { newId }));
+			DataTable stored = new DataTable();
+			Assert.True(_db.Fill(stored, "SELECT adr_id, adr_name FROM adrtbl", true));
+			Assert.Equal(new object[] { newId, "Anna" }, stored.Rows[0].ItemArray);
+		}
+
 		[Theory]
 		[InlineData(null, AwDeleteRowResult.Succeeded, 0)]
 		[InlineData("UPDATE adrtbl SET adr_email = NULL", AwDeleteRowResult.ConflictSrcModified, 1)]

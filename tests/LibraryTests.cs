@@ -66,6 +66,7 @@ namespace Tests
 		[InlineData("abcdefghijklmnopqrstuvwxyz", true, false, "abcdefghij\r\nklmnopqrst\r\nuvwxyz")]
 		[InlineData("line one\nline two", false, false, "line one\nline two")]
 		[InlineData("line one\nline two", false, true, "line oneli\r\nne two")]
+		[InlineData("line one\r\nline two", false, true, "line oneli\r\nne two")]
 		[InlineData("line one\nline two", true, true, "line one\r\nline two")]
 		[InlineData("abcdefghij\nxyz\n", true, false, "abcdefghij\nxyz\n")]
 		[InlineData("abc d", true, false, "abc d")]
@@ -137,8 +138,8 @@ namespace Tests
 		{
 			string path = Path.Combine(_dir, "h.txt");
 			File.WriteAllText(path, "abc");
-			// The SHA-1 in lowercase hex, without its last digit: the part cache files carry these names.
-			const string abc = "a9993e364706816aba3e25717850c26c9cd0d89";
+			// The SHA-1 in lowercase hex, all 40 digits: the part cache files carry these names.
+			const string abc = "a9993e364706816aba3e25717850c26c9cd0d89d";
 			Assert.Equal(abc, AwHash.GetHashString("abc", Encoding.ASCII));
 			Assert.Equal(abc, AwHash.GetHashString(Encoding.ASCII.GetBytes("abc")));
 			Assert.Equal(abc, AwHash.GetFileHashString(path));

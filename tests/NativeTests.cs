@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 using Telsano.ComponentExtension;
 using Telsano.Dialup;
@@ -66,6 +67,11 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			File.WriteAllText(Path.Combine(dir, "provider"), "");
 			File.WriteAllText(Path.Combine(dir, "office"), "");
+			// Mono takes the Win9x branch, whose counters come from the performance registry; a
+			// counter that is missing there counts as 0.
+			RegistryKey stats = Registry.DynData.CreateSubKey(@"PerfStats\StatData");
+			stats.SetValue(@"Dial-Up Adapter\ConnectSpeed", BitConverter.GetBytes(57600));
+			stats.Close();
 			try
 			{
 				Environment.SetEnvironmentVariable("WINAPI_PHONEBOOK", dir);
@@ -74,6 +80,8 @@ namespace Tests
 				Assert.False(dialup.Connect("nowhere"));
 				Assert.True(dialup.Connect("provider"));
 				Assert.True(dialup.Connected);
+				Assert.Equal(57600, dialup.ConnectSpeed);
+				Assert.Equal(0, dialup.SentBytes);
 				Assert.True(dialup.Close());
 				Assert.False(dialup.Connected);
 
@@ -86,6 +94,7 @@ namespace Tests
 			finally
 			{
 				Environment.SetEnvironmentVariable("WINAPI_PHONEBOOK", null);
+				Registry.DynData.DeleteSubKeyTree("PerfStats");
 				Directory.Delete(dir, true);
 			}
 		}

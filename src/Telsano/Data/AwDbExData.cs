@@ -230,7 +230,8 @@ namespace Telsano.Data
             }
             // The column lists and commands are built from the table just filled, so they follow
             // the columns that sql selected.
-            setupColsSchema();
+            if (!setupColsSchema())
+                return false;
             setupUpdateCommand();
             setupInsertCommand();
             setupDeleteCommand();
@@ -427,27 +428,27 @@ namespace Telsano.Data
             DataRow newDataRow = _dv.Table.NewRow();
             int i;
 
-            // Keeps the caller's pending edits before RejectChanges wipes them, so they can be put
-            // back afterwards.
-            for (i = 0; i < _editUnPkColsName.Length; i++)
+            // Keeps the caller's pending edits, key columns included, before RejectChanges wipes
+            // them, so they can be put back afterwards.
+            for (i = 0; i < _editColsName.Length; i++)
             {
-                newDataRow[_editUnPkColsName[i]] = pDataRow[_editUnPkColsName[i]];
+                newDataRow[_editColsName[i]] = pDataRow[_editColsName[i]];
             }
             // Returns the row to the values last loaded or accepted. These are what the source
             // should still hold if no one else changed it.
             pDataRow.RejectChanges();
 
-            for (i = 0; i < _editUnPkColsName.Length; i++)
+            for (i = 0; i < _editColsName.Length; i++)
             {
                 // oldDataRow keeps a copy of those loaded values, to compare with the source
                 // below.
-                oldDataRow[_editUnPkColsName[i]] = pDataRow[_editUnPkColsName[i]];
+                oldDataRow[_editColsName[i]] = pDataRow[_editColsName[i]];
                 // Puts the pending edits back, so this check leaves the caller's changes in place.
                 // Only writable columns that differ are written back, so unchanged columns don't
                 // turn the row into Modified and read-only columns are never assigned.
-                if (!_dv.Table.Columns[_editUnPkColsName[i]].ReadOnly && !pDataRow[_editUnPkColsName[i]].Equals(newDataRow[_editUnPkColsName[i]]))
+                if (!_dv.Table.Columns[_editColsName[i]].ReadOnly && !pDataRow[_editColsName[i]].Equals(newDataRow[_editColsName[i]]))
                 {
-                    pDataRow[_editUnPkColsName[i]] = newDataRow[_editUnPkColsName[i]];
+                    pDataRow[_editColsName[i]] = newDataRow[_editColsName[i]];
                 }
             }
             pDataRow.EndEdit();
@@ -473,9 +474,9 @@ namespace Telsano.Data
                 {
                     condition = condition + " AND " + _pkColsName[i] + " = ?";
                 }
-                // The key is read after RejectChanges, so it is the loaded key even if the caller
-                // edited a key column.
-                _tempCommand.Parameters.AddWithValue("@" + _pkColsName[i], pDataRow[_pkColsName[i]]);
+                // The key is the Original one, the loaded key, even if the caller edited a key
+                // column.
+                _tempCommand.Parameters.AddWithValue("@" + _pkColsName[i], pDataRow[_pkColsName[i], DataRowVersion.Original]);
             }
 
             cmd = cmd + "SELECT * FROM " + _srcTableName + " WHERE " + condition;
@@ -668,7 +669,7 @@ namespace Telsano.Data
             return RefreshRow(GetPrimaryKeyColsValue(rowIndex));
         }
 
-        private void setupColsSchema()
+        private bool setupColsSchema()
         {
             DataTable tbl = _ds.Tables[TABLE_NAME];
 
@@ -690,7 +691,7 @@ namespace Telsano.Data
             catch
             {
                 _connection.Close();
-                return;
+                return false;
             }
 
             string[] cols = new string[schemaTable.Columns.Count];
@@ -832,6 +833,7 @@ namespace Telsano.Data
             {
                 _editColsName[_editPkColsCount + i] = _tmpAllEditDataUnPkColsName[i];
             }
+            return true;
         }
 
         private void setupDeleteCommand()
@@ -853,6 +855,8 @@ namespace Telsano.Data
 
             OleDbParameter tmpOleDbPrm;
 
+            // A later Fill builds the command again, so the parameters of the last one go first.
+            _dataAdapter.DeleteCommand.Parameters.Clear();
             for (i = 0; i < _pkColsCount; i++)
             {
                 tmpOleDbPrm = _dataAdapter.DeleteCommand.Parameters.Add("@_" + _pkColsName[i],
@@ -901,6 +905,7 @@ namespace Telsano.Data
 
             // Parameters must be added in the same order as the column list above: keys, then
             // editable non-key columns.
+            _dataAdapter.InsertCommand.Parameters.Clear();
             for (i = 0; i < _pkColsCount; i++)
             {
                 _dataAdapter.InsertCommand.Parameters.Add("@_" + _pkColsName[i],
@@ -947,6 +952,7 @@ namespace Telsano.Data
             _updateCommand.CommandText = tmpUpdateCommandText;
 
             // Positional binding: SET parameters in SET order, then the WHERE key parameters.
+            _dataAdapter.UpdateCommand.Parameters.Clear();
             for (i = 0; i < _editPkColsCount; i++)
             {
                 _dataAdapter.UpdateCommand.Parameters.Add("@" + _editPkColsName[i],

@@ -47,10 +47,9 @@ namespace Telsano.Dialup
 			_rasconn_95.dwSize = 412;
 			_rasconn_95.hrasconn = IntPtr.Zero;
 
-			// The NT connection record's size field is set from the device-name length constant,
-			// not from Marshal.SizeOf. Every RasEnumConnections call passes this field as the
-			// buffer size.
-			_rasconn_NT.dwSize = RAS_MAX_DEVICE_NAME_NT;
+			// Every RasEnumConnections call passes this field as the buffer size, so it must equal
+			// the marshalled size.
+			_rasconn_NT.dwSize = Marshal.SizeOf(_rasconn_NT);
 			_rasconn_NT.hrasconn = IntPtr.Zero;
 
 			// RasGetConnectionStatistics reads dwSize to learn the struct version, so it must
@@ -286,13 +285,13 @@ namespace Telsano.Dialup
 
 						// Win9x has no RasGetConnectionStatistics, so this branch reads the
 						// counters from the dynamic performance registry. If the key is missing,
-						// the previous values are kept.
+						// the previous values are kept; a missing value counts as 0.
 						regkeyModem = Registry.DynData.OpenSubKey(@"PerfStats\StatData", false);
 						if (regkeyModem != null)
 						{
-							_bps = BitConverter.ToInt32((byte[]) regkeyModem.GetValue(@"Dial-Up Adapter\ConnectSpeed", 0), 0);
-							_sentBytes = BitConverter.ToInt32((byte[]) regkeyModem.GetValue(@"Dial-Up Adapter\BytesXmit", 0), 0);
-							_receivedBytes = BitConverter.ToInt32((byte[]) regkeyModem.GetValue(@"Dial-Up Adapter\BytesRecvd", 0), 0);
+							_bps = BitConverter.ToInt32((byte[]) regkeyModem.GetValue(@"Dial-Up Adapter\ConnectSpeed", new byte[4]), 0);
+							_sentBytes = BitConverter.ToInt32((byte[]) regkeyModem.GetValue(@"Dial-Up Adapter\BytesXmit", new byte[4]), 0);
+							_receivedBytes = BitConverter.ToInt32((byte[]) regkeyModem.GetValue(@"Dial-Up Adapter\BytesRecvd", new byte[4]), 0);
 							regkeyModem.Close();
 						}
 

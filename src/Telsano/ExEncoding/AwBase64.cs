@@ -174,7 +174,7 @@ namespace Telsano.ExEncoding {
                 } else {
                     detectedError = true;
                 }
-            } else {
+            } else if (srcBytes.Length != 0) {
                 detectedError = true;
             }
 

@@ -42,7 +42,7 @@ namespace Telsano.IO
 		[DllImport("shell32.DLL")]
 		private static extern Int32 SHGetMalloc(out IMalloc ppMalloc);
 
-		[DllImport("shell32.DLL")]
+		[DllImport("shell32.DLL", CharSet = CharSet.Auto)]
 		private static extern Int32 SHGetPathFromIDList(IntPtr pidl, StringBuilder pszPath);
 
 		[DllImport("shell32.DLL")]
@@ -141,9 +141,8 @@ namespace Telsano.IO
 			this._descriptionText = descriptionText;
 			this._initialDirectory = initialDirectory;
 
-			// The owner passed to GetDirectory is not forwarded. ShowDialog() falls back to the
-			// active window.
-			if (this.ShowDialog() == DialogResult.OK)
+			// A null owner falls back to the active window in ShowDialog.
+			if (this.ShowDialog(owner) == DialogResult.OK)
 			{
 				ret = _selectedDirectory;
 			}

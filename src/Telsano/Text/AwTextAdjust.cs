@@ -65,8 +65,7 @@ namespace Telsano.Text
 			{
 				int tmpType;
 				int tmpAveByte;
-				// Only "\n" is NL; a "\r" in front of it falls under Other, so a CRLF becomes two
-				// separate runs.
+				// "\r" and "\n" are NL, so a CRLF is one run.
 				string tmpString = srcText.Substring(i, 1);
 
 				if(ascii.Match(tmpString).Value != "")
@@ -84,7 +83,7 @@ namespace Telsano.Text
 				}
 				else
 				{
-					if(tmpString == "\n")
+					if(tmpString == "\n" || tmpString == "\r")
 					{
 						tmpType = (int)textType.NL;
 						tmpAveByte = 0;

@@ -45,7 +45,7 @@ namespace Telsano.Utility
 				for(int i = 0; i < hashValueFromFile.Length; i++)
 					tmpHashString.Append(hashValueFromFile[i].ToString("x2"));
 
-				hashFromFile = tmpHashString.ToString(0, tmpHashString.Length-1);
+				hashFromFile = tmpHashString.ToString();
 			}
 			catch
 			{
@@ -79,7 +79,7 @@ namespace Telsano.Utility
 			for(int i = 0; i < hashValueFromFile.Length; i++)
 				tmpHashString.Append(hashValueFromFile[i].ToString("x2"));
 
-			return(tmpHashString.ToString(0, tmpHashString.Length-1));
+			return(tmpHashString.ToString());
 		}
 
 		/// <summary>
