@@ -233,17 +233,22 @@ namespace Tests
 			string path = Environment.GetEnvironmentVariable("PATH");
 			Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
 			try {
-				Guid id = Store(Multi), nested = Store(Nested);
+				Guid id = Store(Multi), nested = Store(Nested), latin = Guid.NewGuid();
+				// an unencoded part in another charset than the message's first one (Latin-2 "Łódź")
+				File.WriteAllText(AppCommon.GetSrcMessagePath(latin, true), Crlf(Head + PartText.Replace("us-ascii", "iso-8859-1") +
+					"--b1\nContent-Type: text/plain; charset=iso-8859-2; name=\"pl.txt\"\nContent-Transfer-Encoding: 8bit\n\n\u00a3\u00f3d\u00bc\n--b1--\n"), Encoding.GetEncoding("iso-8859-1"));
 				Assert.Empty(Boxes(() => {
 					AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "a.bin"));
 					AppCommon.OpenAttachment(id, true, Tag(id, Guid.NewGuid(), "q.txt"));
 					AppCommon.OpenAttachment(nested, true, Tag(nested, Guid.NewGuid(), "1-HTML.htm"));
+					AppCommon.OpenAttachment(latin, true, Tag(latin, Guid.NewGuid(), "pl.txt"));
 				}));
 				Assert.Equal(new byte[] { 0, 1, 2, 255 }, File.ReadAllBytes(AppCommon.AppWorkSpacePath + @"\a.bin"));
 				Assert.Equal("caf\u00e9 = ok", File.ReadAllText(AppCommon.AppWorkSpacePath + @"\q.txt", Encoding.UTF8));
 				Assert.Equal("<p>HTML part</p>", File.ReadAllText(AppCommon.AppWorkSpacePath + @"\1-HTML.htm"));
-				string[] expected = new[] { "a.bin", "q.txt", "1-HTML.htm" }.Select(n => Path.GetFullPath(AppCommon.AppWorkSpacePath + @"\" + n)).ToArray();
-				for (int i = 0; i < 100 && !(File.Exists(bin + "/opened") && File.ReadAllLines(bin + "/opened").Length == 3); i++)
+				Assert.Equal(new byte[] { 0xa3, 0xf3, 0x64, 0xbc }, File.ReadAllBytes(AppCommon.AppWorkSpacePath + @"\pl.txt"));
+				string[] expected = new[] { "a.bin", "q.txt", "1-HTML.htm", "pl.txt" }.Select(n => Path.GetFullPath(AppCommon.AppWorkSpacePath + @"\" + n)).ToArray();
+				for (int i = 0; i < 100 && !(File.Exists(bin + "/opened") && File.ReadAllLines(bin + "/opened").Length == 4); i++)
 					System.Threading.Thread.Sleep(100);
 				Assert.Equal(expected, File.ReadAllLines(bin + "/opened"));
 			} finally {

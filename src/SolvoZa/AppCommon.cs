@@ -169,17 +169,9 @@ namespace SolvoZa {
             fileName = AwHash.GetHashString(bodyText, System.Text.Encoding.Default);
           }
           string filePath =   AppCommon.GetSrcMessagePartCachePath(fileName);
-          // The part is written in its own declared charset when .NET knows it. An unknown or bad
-          // charset name falls back to the message encoding, never failing the cache.
-          if (charSet != "") {
-            try {
-              System.Text.Encoding cEnc = System.Text.Encoding.GetEncoding(charSet);
-              AwFileProcessing.WriteText(filePath, cEnc, bodyText);
-            } catch {
-              AwFileProcessing.WriteText(filePath, enc, bodyText);
-            }
-            return fileName;
-          }
+          // The text was read with the message encoding, so it is written back with it: the file
+          // holds the part's own bytes, which are in its declared charset, and OpenOrSaveAttachment
+          // reads them with the same encoding.
           AwFileProcessing.WriteText(filePath, enc, bodyText);
           return fileName;
         }            
@@ -612,7 +604,7 @@ namespace SolvoZa {
             // The header is read as ASCII only to find a charset. The first charset found, at the
             // root or in any part header, decides the encoding. An unknown name gives null, which
             // callers replace with CharsetEnc.
-            System.IO.StreamReader sr0 = new System.IO.StreamReader(srcMessagePath, System.Text.Encoding.ASCII);
+            using System.IO.StreamReader sr0 = new System.IO.StreamReader(srcMessagePath, System.Text.Encoding.ASCII);
             string readLine;
             for (; 0 <= sr0.Peek();) {
                 readLine = sr0.ReadLine();
