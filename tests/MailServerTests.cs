@@ -1,7 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using Telsano.Mail;
 
@@ -24,6 +28,30 @@ namespace Tests
 		{
 			return new AwPop { Server = "localhost", Port = int.Parse(ssl ? Env("TEST_POP3S_PORT", "10995") : Env("TEST_POP3_PORT", "10110")),
 				PopOverSsl = ssl, Apop = apop, UserId = User, Password = password, Timeout = 10000 };
+		}
+
+		// A peer on loopback that sends replies[0], then reads a line before each next reply, and
+		// closes after the last one (an empty one closes without an answer).
+		static int Peer(params string[] replies)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			new Thread(() => {
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					NetworkStream stream = client.GetStream();
+					var reader = new StreamReader(stream, Encoding.ASCII);
+					for (int i = 0; i < replies.Length; i++)
+					{
+						if (0 < i)
+							reader.ReadLine();
+						byte[] reply = Encoding.ASCII.GetBytes(replies[i]);
+						stream.Write(reply, 0, reply.Length);
+					}
+				}
+				listener.Stop();
+			}) { IsBackground = true }.Start();
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
 		}
 
 		// A new session for each look: a POP3 session sees the box as it was at login.
@@ -120,6 +148,40 @@ namespace Tests
 			var none = Pop(false, false, Pass);
 			none.Server = "";
 			Assert.False(none.Connect());
+
+			// CRAM-MD5 offered, then refused: no answer to a challenge is made up
+			var refused = new AwSmtp { Server = "localhost", Port = Peer("220 peer\r\n", "250-peer\r\n250-AUTH CRAM-MD5\r\n250 OK\r\n", "504 5.5.4 Refused\r\n", "221 Bye\r\n"),
+				Auth = true, AuthCramMd5 = true, UserId = User, Password = Pass, Timeout = 10000 };
+			Assert.False(refused.Connect());
+		}
+
+		[Fact]
+		public void PopFailsAtOnceOnErrorReplyOrClosedConnection()
+		{
+			// Dovecot has no message 99: its one-line error ends each read
+			var pop = Login(false, false);
+			var watch = Stopwatch.StartNew();
+			Assert.Equal("", pop.ReceiveMessage(99));
+			Assert.Null(pop.ReceiveMessageBytes(99));
+			Assert.Equal("", pop.ReceiveMessageHeader(99));
+			Assert.True(watch.ElapsedMilliseconds < pop.Timeout);
+			Assert.True(0 <= pop.GetMessageCount());
+			Assert.True(pop.Close());
+
+			// The server closes the connection instead of ending its reply
+			var calls = new Func<AwPop, bool>[] { p => p.GetMessageCount() == -1, p => p.GetMessageList() == null,
+				p => p.ReceiveMessage(1) == "", p => p.ReceiveMessageBytes(1) == null };
+			string[] partial = { "", "+OK 1 message\r\n1 120\r\n", "+OK\r\nSubject: x\r\n", "+OK\r\nSubject: x\r\n" };
+			for (int i = 0; i < calls.Length; i++)
+			{
+				var closing = new AwPop { Server = "localhost", Port = Peer("+OK ready\r\n", "+OK\r\n", "+OK\r\n", partial[i]), UserId = User, Password = Pass, Timeout = 10000 };
+				Assert.True(closing.Connect());
+				Func<AwPop, bool> call = calls[i];
+				Task<bool> failed = Task.Run(() => call(closing));
+				Assert.True(failed.Wait(5000));
+				Assert.True(failed.Result);
+				closing.ForciblyClose();
+			}
 		}
 	}
 }

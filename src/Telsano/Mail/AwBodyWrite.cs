@@ -94,7 +94,7 @@ namespace Telsano.Mail
 				// part always stays at index 0.
 				string tmpStr = "";
 				string bodyStr = "";
-				Encoding inputEnc = Encoding.Default;
+				Encoding inputEnc = Encoding.Unicode;
 				Encoding outputEnc = _charsetEnc;
 
 				//テキストパートメッセージ作成
@@ -104,8 +104,8 @@ namespace Telsano.Mail
 				//成形されたボディ作成
 				bodyStr = ""; //先に空にする
 
-				// The text goes through the system ANSI code page before conversion, so only
-				// characters that code page holds reach the chosen charset.
+				// The text goes through UTF-16, which holds every character, before conversion to
+				// the chosen charset.
 				byte[] bodyByte = inputEnc.GetBytes(_displayText);
 				byte[] outputBodyByte = Encoding.Convert(inputEnc, outputEnc, bodyByte);
 

@@ -209,10 +209,9 @@ namespace Telsano.Mail
                 System.Text.Encoding srcEnc;
                 System.Text.Encoding dstEnc;
 
-                // The body text is turned into bytes with the system default code page and then
-                // converted to the target charset. Characters the default page cannot hold are
-                // lost before the conversion.
-                srcEnc = System.Text.Encoding.Default;
+                // The body text is turned into UTF-16 bytes, which hold every character, and then
+                // converted to the target charset.
+                srcEnc = System.Text.Encoding.Unicode;
                 dstEnc = _charsetEnc;
 
                 // Get byte type of body

@@ -566,6 +566,9 @@ namespace Telsano.Mail
 					// Keeps the UI responsive while the read blocks on the UI thread.
 					Application.DoEvents();
 					int i = _stream.Read (cmdBytes, 0, cmdBytes.Length);
+					// A read of 0 bytes means the server closed the connection, which fails as a read
+					// error does.
+					if (i == 0) throw new IOException();
 					ms.Write (cmdBytes, 0, i);
 					
 					// Only the last 5 bytes received are checked for the terminator. A read
@@ -579,7 +582,8 @@ namespace Telsano.Mail
 						cmdString = cmdString + System.Text.Encoding.ASCII.GetString (cmdBytes, 0, i);
 					} // if (5 <= i)
 					
-				} while (! cmdString.EndsWith("\r\n.\r\n"));
+					// An error reply ("-ERR ...") is a single line, so it ends at its CRLF.
+				} while (! cmdString.EndsWith("\r\n.\r\n") && ! (ms.GetBuffer()[0] == '-' && cmdString.EndsWith(CRLF)));
 				
 				cmdBytes	= null;
 				GC.Collect();
@@ -658,6 +662,9 @@ namespace Telsano.Mail
 				{
 					Application.DoEvents();
 					int i = _stream.Read (cmdBytes, 0, cmdBytes.Length);
+					// A read of 0 bytes means the server closed the connection, which fails as a read
+					// error does.
+					if (i == 0) throw new IOException();
 					ms.Write (cmdBytes, 0, i);
 					
 					if (5 <= i)
@@ -671,7 +678,8 @@ namespace Telsano.Mail
 						cmd = cmd + System.Text.Encoding.ASCII.GetString(cmdBytes, 0, i);
 					} // if (5 <= i)
 					
-				} while (! cmd.EndsWith("\r\n.\r\n"));
+					// An error reply ("-ERR ...") is a single line, so it ends at its CRLF.
+				} while (! cmd.EndsWith("\r\n.\r\n") && ! (ms.GetBuffer()[0] == '-' && cmd.EndsWith(CRLF)));
 				
 				//どこでキャラクタコードがずれてもなんとか表示できるように
 				//二重書き： 取得指定の文字コードで。致命的にエンコードミス発生 ASCII Mojibake
@@ -736,6 +744,9 @@ namespace Telsano.Mail
 				{
 					Application.DoEvents();
 					int i = _stream.Read (cmdBytes, 0, cmdBytes.Length);
+					// A read of 0 bytes means the server closed the connection, which fails as a read
+					// error does.
+					if (i == 0) throw new IOException();
 					// The reply is appended across reads, because a single status line can arrive
 					// in several pieces.
 					cmd	= cmd + enc.GetString (cmdBytes, 0, i);

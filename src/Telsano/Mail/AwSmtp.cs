@@ -306,7 +306,8 @@ namespace Telsano.Mail
                     flag = false;
                 }
                 //応答文にAUTHに関する記述が含まれる場合
-                string authString = "(?i)250-AUTH\\s.+?\\r\\n";
+                // The AUTH line may also be the last one, "250 AUTH ...".
+                string authString = "(?i)250[- ]AUTH\\s.+?\\r\\n";
                 System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(authString);
                 string temp = reg.Match(response).ToString();
                 bool comp = false;
@@ -324,11 +325,15 @@ namespace Telsano.Mail
                             //RESPONSE CHECK 
                             response = receiveResponseText();
 
+                            // Only a 334 reply carries a challenge to answer.
                             if (!response.StartsWith("334"))
                             {
                                 flag = false;
                             }
-                            sendCommandText(getCramMd5Response(response.Substring(4)) + CRLF);
+                            else
+                            {
+                                sendCommandText(getCramMd5Response(response.Substring(4)) + CRLF);
+                            }
 
                             comp = true;
                         }
@@ -381,7 +386,9 @@ namespace Telsano.Mail
                     }
                 }
 
-                if (!receiveResponseText().StartsWith("235"))
+                // No 235 is awaited after a failure, or when no mechanism was tried and nothing
+                // was sent.
+                if (!flag || !comp || !receiveResponseText().StartsWith("235"))
                 {
                     flag = false;
                 }
@@ -389,7 +396,8 @@ namespace Telsano.Mail
 
             if (!flag)
             {
-                sendCommandText("QUIT" + CRLF);
+                // Sends QUIT and closes the connection.
+                Close();
             }
 
             return flag;
