@@ -106,12 +106,12 @@ namespace SolvoZa
 
 		private void addListBoxItemsFromAddressText(string addressesText, ListBox target)
 		{
-			string[] array = AwMessageProcessing.ConvertToAddressArray(addressesText);
-			if (array != null)
+			string[] addresses = AwMessageProcessing.ConvertToAddressArray(addressesText);
+			if (addresses != null)
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < addresses.Length; i++)
 				{
-					target.Items.Add(array[i]);
+					target.Items.Add(addresses[i]);
 				}
 			}
 		}
@@ -122,40 +122,40 @@ namespace SolvoZa
 			{
 				// SubItems follow the column order set in Load: 0 is adr_id, 1 is the name and 2
 				// is the address.
-				string text = this.listViewAddress.SelectedItems[i].SubItems[1].Text;
-				string text2 = this.listViewAddress.SelectedItems[i].SubItems[2].Text;
-				string text3;
+				string name = this.listViewAddress.SelectedItems[i].SubItems[1].Text;
+				string address = this.listViewAddress.SelectedItems[i].SubItems[2].Text;
+				string entry;
 				if (this.radioStyle1.Checked)
 				{
-					if (text != "")
+					if (name != "")
 					{
-						text = "\"" + text + "\"";
-						text2 = "<" + text2 + ">";
-						text3 = text + " " + text2;
+						name = "\"" + name + "\"";
+						address = "<" + address + ">";
+						entry = name + " " + address;
 					}
 					else
 					{
-						text3 = text2;
+						entry = address;
 					}
 				}
 				else
 				{
-					text3 = text2;
+					entry = address;
 				}
 				// The duplicate test compares the formatted text, so one contact added once in
 				// each style appears twice.
-				bool flag = false;
+				bool found = false;
 				IEnumerator enumerator = target.Items.GetEnumerator();
 				while (enumerator.MoveNext())
 				{
-					if ((string)enumerator.Current == text3)
+					if ((string)enumerator.Current == entry)
 					{
-						flag = true;
+						found = true;
 					}
 				}
-				if (!flag)
+				if (!found)
 				{
-					target.Items.Add(text3);
+					target.Items.Add(entry);
 				}
 			}
 		}
@@ -177,13 +177,11 @@ namespace SolvoZa
 
 		private void delete()
 		{
-			bool flag = 0 < this.listViewAddress.SelectedItems.Count;
-			if (flag)
+			if (0 < this.listViewAddress.SelectedItems.Count)
 			{
 				string text = "Do you allow delete?" + "    ";
 				DialogResult dialogResult = MessageBox.Show(text, "Element Mail", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button2);
-				bool flag2 = dialogResult == DialogResult.Yes;
-				if (flag2)
+				if (dialogResult == DialogResult.Yes)
 				{
 					for (int i = 0; i < this.listViewAddress.SelectedItems.Count; i++)
 					{
@@ -203,13 +201,12 @@ namespace SolvoZa
 		private void deleteListBoxSelectedItems(ListBox target)
 		{
 			int selectedItemsCount = target.SelectedItems.Count;
-			bool flag = 0 < selectedItemsCount;
-			if (flag)
+			if (0 < selectedItemsCount)
 			{
 				// The first selected index is remembered so the selection can move to the item
 				// that now sits there. If the list becomes empty, Count - 1 is -1, which clears
 				// the selection.
-				int num = target.SelectedIndices[0];
+				int firstSelectedIndex = target.SelectedIndices[0];
 				// The selected items are taken first: Mono's ListBox does not shift the selection
 				// when an item is removed, so SelectedItems is wrong after the first removal.
 				object[] selectedItems = new object[selectedItemsCount];
@@ -218,10 +215,9 @@ namespace SolvoZa
 				{
 					target.Items.Remove(selectedItems[i]);
 				}
-				bool flag2 = num < target.Items.Count;
-				if (flag2)
+				if (firstSelectedIndex < target.Items.Count)
 				{
-					target.SelectedIndex = num;
+					target.SelectedIndex = firstSelectedIndex;
 				}
 				else
 				{
@@ -232,8 +228,7 @@ namespace SolvoZa
 
 		protected override void Dispose(bool disposing)
 		{
-			bool flag = disposing && this.components != null;
-			if (flag)
+			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
 			}
@@ -242,8 +237,7 @@ namespace SolvoZa
 
 		private void edit()
 		{
-			bool flag = 0 < this.listViewAddress.SelectedItems.Count;
-			if (flag)
+			if (0 < this.listViewAddress.SelectedItems.Count)
 			{
 				// Only the first selected contact is edited.
 				Guid id = new Guid(this.listViewAddress.SelectedItems[0].SubItems[0].Text);
@@ -251,8 +245,7 @@ namespace SolvoZa
 				FormDlgAddressEdit formDlgAddressEdit = new FormDlgAddressEdit();
 				formDlgAddressEdit.Fn = dataRow["adr_name"].ToString();
 				formDlgAddressEdit.Email = dataRow["adr_email"].ToString();
-				bool flag2 = formDlgAddressEdit.ShowDialog() == DialogResult.OK;
-				if (flag2)
+				if (formDlgAddressEdit.ShowDialog() == DialogResult.OK)
 				{
 					dataRow.BeginEdit();
 					dataRow["adr_name"] = formDlgAddressEdit.Fn;
@@ -268,8 +261,7 @@ namespace SolvoZa
 		{
 			// Export needs at least one selected contact. Cancel on the prompt or an empty folder
 			// choice stops it.
-			bool flag = this.listViewAddress.SelectedIndices.Count == 0;
-			if (flag)
+			if (this.listViewAddress.SelectedIndices.Count == 0)
 			{
 				string text = "There are not selected addresses." + "    ";
 				MessageBox.Show(text, "Element Mail", MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
@@ -278,13 +270,11 @@ namespace SolvoZa
 			{
 				string text = "Selected addresses are exported." + "    ";
 				DialogResult dialogResult = MessageBox.Show(text, "Element Mail", MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk);
-				bool flag2 = dialogResult != DialogResult.Cancel;
-				if (flag2)
+				if (dialogResult != DialogResult.Cancel)
 				{
 					AwFolderDialog awFolderDialog = new AwFolderDialog();
 					string directory = awFolderDialog.GetDirectory("Select", "Please select a destination folder.", "");
-					bool flag3 = directory != "";
-					if (flag3)
+					if (directory != "")
 					{
 						Cursor.Current = Cursors.WaitCursor;
 						for (int i = 0; i < this.listViewAddress.SelectedItems.Count; i++)
@@ -294,19 +284,19 @@ namespace SolvoZa
 							{
 							uniqueKey
 							});
-							string text2 = dataRow["adr_name"].ToString();
-							string text3 = dataRow["adr_email"].ToString();
-							string text4 = AwFileProcessing.ConvertToAllowedFileName(text2);
-							StreamWriter streamWriter = new StreamWriter(AwFileProcessing.ConvertToUniquePath(directory + "\\" + text4 + ".vcf"), false, Encoding.Default);
+							string name = dataRow["adr_name"].ToString();
+							string email = dataRow["adr_email"].ToString();
+							string fileName = AwFileProcessing.ConvertToAllowedFileName(name);
+							StreamWriter streamWriter = new StreamWriter(AwFileProcessing.ConvertToUniquePath(directory + "\\" + fileName + ".vcf"), false, Encoding.Default);
 							streamWriter.WriteLine("BEGIN:VCARD");
 							streamWriter.WriteLine("VERSION:3.0");
-							streamWriter.WriteLine("FN:" + text2);
+							streamWriter.WriteLine("FN:" + name);
 							// vCard 3.0 needs both FN and N, so N repeats the whole name as the
 							// family name with an empty given-name part.
-							streamWriter.WriteLine("N:" + text2 + ";");
+							streamWriter.WriteLine("N:" + name + ";");
 							// Import reads this line back through its EMAIL prefix and the text
 							// after the colon.
-							streamWriter.WriteLine("EMAIL;TYPE=INTERNET,PREF:" + text3);
+							streamWriter.WriteLine("EMAIL;TYPE=INTERNET,PREF:" + email);
 							streamWriter.WriteLine("END:VCARD");
 							streamWriter.Close();
 							streamWriter = null;
@@ -329,8 +319,7 @@ namespace SolvoZa
 			// These keys are read back in Load with a default of 100.
 			awIni.WriteValue(Application.ProductName, "AddressBookCol1", this.listViewAddress.Columns[1].Width.ToString());
 			awIni.WriteValue(Application.ProductName, "AddressBookCol2", this.listViewAddress.Columns[2].Width.ToString());
-			bool @checked = this.radioStyle1.Checked;
-			if (@checked)
+			if (this.radioStyle1.Checked)
 			{
 				awIni.WriteValue(Application.ProductName, "AddressBookEntryStyle", "1");
 			}
@@ -378,8 +367,7 @@ namespace SolvoZa
 			this._listViewAddressSort = new AwListViewSort(this.listViewAddress, AwListViewSortType.Toggle);
 			this._listViewAddressSort.Sort(1, AwListViewColumnType.String);
 			// Any stored value other than "1" selects style 2.
-			bool flag = awIni.GetValue(Application.ProductName, "AddressBookEntryStyle", "1") == "1";
-			if (flag)
+			if (awIni.GetValue(Application.ProductName, "AddressBookEntryStyle", "1") == "1")
 			{
 				this.radioStyle1.Checked = true;
 			}
@@ -397,91 +385,81 @@ namespace SolvoZa
 		private string getAddressesText(ListBox src)
 		{
 			string text = "";
-			checked
+			for (int i = 0; i < src.Items.Count; i++)
 			{
-				for (int i = 0; i < src.Items.Count; i++)
-				{
-					text = text + src.Items[i].ToString() + ", ";
-				}
-				return text.Trim(new char[]
-				{
-				' ',
-				','
-				});
+				text = text + src.Items[i].ToString() + ", ";
 			}
+			return text.Trim(new char[]
+			{
+			' ',
+			','
+			});
 		}
 
 		private void import()
 		{
 			string[] openFileNames = AwFileDialog.GetOpenFileNames("Import", "", "vCard files (*.vcf)|*.vcf");
-			bool flag = openFileNames != null;
-			if (flag)
+			if (openFileNames != null)
 			{
 				Cursor.Current = Cursors.WaitCursor;
-				checked
+				for (int i = 0; i < openFileNames.Length; i++)
 				{
-					for (int i = 0; i < openFileNames.Length; i++)
+					Guid guid = Guid.NewGuid();
+					string name = "";
+					string email = "";
+					StreamReader streamReader = new StreamReader(openFileNames[i], Encoding.Default);
+					// Peek returns -1 at the end of the stream, which ends the loop.
+					while (0 <= streamReader.Peek())
 					{
-						Guid guid = Guid.NewGuid();
-						string text = "";
-						string text2 = "";
-						StreamReader streamReader = new StreamReader(openFileNames[i], Encoding.Default);
-						// Peek returns -1 at the end of the stream, which ends the loop.
-						while (0 <= streamReader.Peek())
+						string line = streamReader.ReadLine();
+						// Matching is case-insensitive through ToUpper. A later FN or EMAIL
+						// line overwrites an earlier one.
+						if (line.ToUpper().StartsWith("FN"))
 						{
-							string text3 = streamReader.ReadLine();
-							// Matching is case-insensitive through ToUpper. A later FN or EMAIL
-							// line overwrites an earlier one.
-							bool flag2 = text3.ToUpper().StartsWith("FN");
-							if (flag2)
+							name = line.Split(new char[]
 							{
-								text = text3.Split(new char[]
+							':'
+							})[1];
+						}
+						else
+						{
+							if (line.ToUpper().StartsWith("EMAIL"))
+							{
+								email = line.Split(new char[]
 								{
-								':'
+									':'
 								})[1];
 							}
 							else
 							{
-								bool flag3 = text3.ToUpper().StartsWith("EMAIL");
-								if (flag3)
+								// Reading stops at the first END line, so only the first card
+								// in a file is imported.
+								if (line.ToUpper().StartsWith("END"))
 								{
-									text2 = text3.Split(new char[]
-									{
-										':'
-									})[1];
-								}
-								else
-								{
-									// Reading stops at the first END line, so only the first card
-									// in a file is imported.
-									bool flag4 = text3.ToUpper().StartsWith("END");
-									if (flag4)
-									{
-										break;
-									}
+									break;
 								}
 							}
 						}
-						streamReader.Close();
-						streamReader = null;
-						GC.Collect();
-						GC.WaitForPendingFinalizers();
-						// Each file becomes a new row with a fresh Guid. Existing contacts are not
-						// checked, so importing the same file twice stores the contact twice.
-						DataRow dataRow = this._dv.Table.NewRow();
-						dataRow.BeginEdit();
-						dataRow["adr_id"] = guid;
-						dataRow["adr_name"] = text;
-						dataRow["adr_email"] = text2;
-						dataRow.EndEdit();
-						this._dv.Table.Rows.Add(dataRow);
-						this._dbExData.Update();
-						this.setupListViewValue();
 					}
-					string text4 = "Completed the import." + "    ";
-					MessageBox.Show(text4, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-					Cursor.Current = Cursors.Default;
+					streamReader.Close();
+					streamReader = null;
+					GC.Collect();
+					GC.WaitForPendingFinalizers();
+					// Each file becomes a new row with a fresh Guid. Existing contacts are not
+					// checked, so importing the same file twice stores the contact twice.
+					DataRow dataRow = this._dv.Table.NewRow();
+					dataRow.BeginEdit();
+					dataRow["adr_id"] = guid;
+					dataRow["adr_name"] = name;
+					dataRow["adr_email"] = email;
+					dataRow.EndEdit();
+					this._dv.Table.Rows.Add(dataRow);
+					this._dbExData.Update();
+					this.setupListViewValue();
 				}
+				string text = "Completed the import." + "    ";
+				MessageBox.Show(text, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				Cursor.Current = Cursors.Default;
 			}
 		}
 
@@ -781,8 +759,7 @@ namespace SolvoZa
 
 		private void listBoxBcc_KeyDown(object sender, KeyEventArgs e)
 		{
-			bool flag = e.KeyCode == Keys.Delete;
-			if (flag)
+			if (e.KeyCode == Keys.Delete)
 			{
 				this.deleteListBoxSelectedItems(this.listBoxBcc);
 			}
@@ -795,8 +772,7 @@ namespace SolvoZa
 
 		private void listBoxCc_KeyDown(object sender, KeyEventArgs e)
 		{
-			bool flag = e.KeyCode == Keys.Delete;
-			if (flag)
+			if (e.KeyCode == Keys.Delete)
 			{
 				this.deleteListBoxSelectedItems(this.listBoxCc);
 			}
@@ -809,8 +785,7 @@ namespace SolvoZa
 
 		private void listBoxTo_KeyDown(object sender, KeyEventArgs e)
 		{
-			bool flag = e.KeyCode == Keys.Delete;
-			if (flag)
+			if (e.KeyCode == Keys.Delete)
 			{
 				this.deleteListBoxSelectedItems(this.listBoxTo);
 			}
@@ -830,15 +805,13 @@ namespace SolvoZa
 		{
 			// Double-click sends the selection to the list whose radio button is checked. Bcc is
 			// used when neither To nor Cc is checked.
-			bool @checked = this.radioTo.Checked;
-			if (@checked)
+			if (this.radioTo.Checked)
 			{
 				this.buttonTo_Click(null, null);
 			}
 			else
 			{
-				bool checked2 = this.radioCc.Checked;
-				if (checked2)
+				if (this.radioCc.Checked)
 				{
 					this.buttonCc_Click(null, null);
 				}
@@ -851,7 +824,6 @@ namespace SolvoZa
 
 		private void listViewAddress_KeyDown(object sender, KeyEventArgs e)
 		{
-			Keys keyCode = e.KeyCode;
 		}
 
 		private void menuAddressAdd_Click(object sender, EventArgs e)
@@ -883,8 +855,7 @@ namespace SolvoZa
 		{
 			// After filling in the addresses, _targetForm is reset. A later send then opens a new
 			// message unless EntryTargetForm is set again.
-			bool flag = this._targetForm == null;
-			if (flag)
+			if (this._targetForm == null)
 			{
 				this._targetForm = new FormMailEdit();
 				this._targetForm.Show();
@@ -941,21 +912,17 @@ namespace SolvoZa
 			// table and its sort.
 			this.listViewAddress.BeginUpdate();
 			this.listViewAddress.Items.Clear();
-			checked
+			for (int i = 0; i < this._dv.Count; i++)
 			{
-				for (int i = 0; i < this._dv.Count; i++)
+				string[] items = new string[]
 				{
-					string[] items = new string[]
-					{
-					this._dv[i]["adr_id"].ToString(),
-					this._dv[i]["adr_name"].ToString(),
-					this._dv[i]["adr_email"].ToString()
-					};
-					ListViewItem value = new ListViewItem(items);
-					this.listViewAddress.Items.Add(value);
-				}
-				this.listViewAddress.EndUpdate();
+				this._dv[i]["adr_id"].ToString(),
+				this._dv[i]["adr_name"].ToString(),
+				this._dv[i]["adr_email"].ToString()
+				};
+				this.listViewAddress.Items.Add(new ListViewItem(items));
 			}
+			this.listViewAddress.EndUpdate();
 		}
 
 		private void toolBar1_ButtonClick(object sender, ToolBarButtonClickEventArgs e)
@@ -1006,13 +973,11 @@ namespace SolvoZa
 			set
 			{
 				// 2 selects Cc and 3 selects Bcc. 1 and every other value select To.
-				int num = value;
-				int num2 = num;
-				if (num2 != 1)
+				if (value != 1)
 				{
-					if (num2 != 2)
+					if (value != 2)
 					{
-						if (num2 != 3)
+						if (value != 3)
 						{
 							this.radioTo.Checked = true;
 						}
@@ -1064,8 +1029,7 @@ namespace SolvoZa
 
 		private void inputToMailToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			bool flag = this._targetForm == null;
-			if (flag)
+			if (this._targetForm == null)
 			{
 				this._targetForm = new FormMailEdit();
 				this._targetForm.Show();
