@@ -57,7 +57,7 @@ namespace SolvoZa {
         public static int FieldEncodingIndex = 0;
 		public static int ParameterEncodingIndex = 0;
 		public static int AttachmentEncodingIndex = 0;
-        public static int AdjustLen = 70;
+        public static int AdjustLen = ADJUST_DEFAULT_LEN;
 		public static bool NeedControlsUpdate = false;
         public static string Charset = "us-ascii";
         public static Encoding CharsetEnc = Encoding.GetEncoding("us-ascii");
@@ -297,7 +297,7 @@ namespace SolvoZa {
         /// <summary>
         /// Removes the attachment whose file name equals filename and whose body hash equals
         /// cacheId, then rewrites the source file. The file is written only when a match was found
-        /// (two_or_less), and its last write time is kept unchanged.
+        /// (attachmentDeleted), and its last write time is kept unchanged.
         /// </summary>
         public static void DeleteSrcMessageAttachment(Guid id, bool eml, System.Text.Encoding enc, string filename, string cacheId) {
             StringBuilder headerBuffer = new StringBuilder(1024);
@@ -305,11 +305,11 @@ namespace SolvoZa {
             StringBuilder subMessageBuffer = new StringBuilder(1024);
             StringBuilder messageBuffer = new StringBuilder(1024);
             StringBuilder newMessageBuffer = new StringBuilder(1024);
-            string replaceHeaderValue1 = "";
-            string replaceHeaderValue2 = "";
+            string lastPartHeader = "";
+            string lastPartBody = "";
             string srcMessagePath = AppCommon.GetSrcMessagePath(id, eml);
-            bool two_or_less = false;
-            int deleteAttachmentCount = 0;
+            bool attachmentDeleted = false;
+            int keptPartCount = 0;
             if (GetSrcMessageExists(id, eml) == true) {
                 StreamReader sr = new StreamReader(srcMessagePath, enc);
                 string readLine ;
@@ -364,7 +364,7 @@ namespace SolvoZa {
                                     headerBuffer.Append(fldArr[i] + "\r\n");
                                 }
                             }
-                            two_or_less = true;
+                            attachmentDeleted = true;
                         }
                     }
                 } else {
@@ -396,8 +396,8 @@ namespace SolvoZa {
                         temp_header = null;
 
                         // Only the first part that matches both name and hash is removed; after
-                        // that, two_or_less sends every later part through the copy branch.
-                        if (paramFileName == filename && two_or_less == false) {
+                        // that, attachmentDeleted sends every later part through the copy branch.
+                        if (paramFileName == filename && attachmentDeleted == false) {
                             for (; 0 <= sr.Peek();) {
                                 readLine = sr.ReadLine();
                                 if (readLine.StartsWith("--" + rootBoundary)) {
@@ -409,26 +409,25 @@ namespace SolvoZa {
                             }
                             // The trailing break before the delimiter is trimmed so that the hash
                             // matches the cached part text.
-                            string temp2 = subMessageBuffer.ToString().TrimEnd('\n').TrimEnd('\r');
-                            string hash = AwHash.GetHashString(temp2, enc);
+                            string partBody = subMessageBuffer.ToString().TrimEnd('\n').TrimEnd('\r');
+                            string hash = AwHash.GetHashString(partBody, enc);
                             if (hash == "") {
-                                hash = AwHash.GetHashString(temp2, System.Text.Encoding.Default );
+                                hash = AwHash.GetHashString(partBody, System.Text.Encoding.Default );
                             }
                             if (hash == cacheId) {
-                                two_or_less = true;
+                                attachmentDeleted = true;
                             } else {
                                 messageBuffer.Append("--" + rootBoundary + "\r\n");
                                 messageBuffer.Append(attachmentHeaderBuffer.ToString());
                                 messageBuffer.Append("\r\n");
-                                messageBuffer.Append(temp2 + "\r\n");
-                                replaceHeaderValue1 = attachmentHeaderBuffer.ToString();
-                                replaceHeaderValue2 = temp2;
-                                deleteAttachmentCount++;
+                                messageBuffer.Append(partBody + "\r\n");
+                                lastPartHeader = attachmentHeaderBuffer.ToString();
+                                lastPartBody = partBody;
+                                keptPartCount++;
                             }
-                            // deleteAttachmentCount counts the parts that are kept, despite its
-                            // name. The closing delimiter is written here only when at least one
-                            // part was kept before it.
-                            if (0 < (deleteAttachmentCount) && boundary == "--" + rootBoundary + "--") {
+                            // The closing delimiter is written here only when at least one part was
+                            // kept before it.
+                            if (0 < keptPartCount && boundary == "--" + rootBoundary + "--") {
                                 messageBuffer.Append(boundary + "\r\n");
                                 break;
                             }
@@ -442,14 +441,14 @@ namespace SolvoZa {
                                     subMessageBuffer.Append(readLine + "\r\n");
                                 }
                             }
-                            string temp3 = subMessageBuffer.ToString().TrimEnd('\n').TrimEnd('\r');
+                            string partBody = subMessageBuffer.ToString().TrimEnd('\n').TrimEnd('\r');
                             messageBuffer.Append("--" + rootBoundary + "\r\n");
                             messageBuffer.Append(attachmentHeaderBuffer.ToString());
                             messageBuffer.Append("\r\n");
-                            messageBuffer.Append(temp3 + "\r\n");
-                            replaceHeaderValue1 = attachmentHeaderBuffer.ToString();
-                            replaceHeaderValue2 = temp3;
-                            deleteAttachmentCount++;
+                            messageBuffer.Append(partBody + "\r\n");
+                            lastPartHeader = attachmentHeaderBuffer.ToString();
+                            lastPartBody = partBody;
+                            keptPartCount++;
                             if (boundary == "--" + rootBoundary + "--") {
                                 messageBuffer.Append(boundary + "\r\n");
                                 break;
@@ -458,15 +457,15 @@ namespace SolvoZa {
                     }
                     // When one part or none remains, the multipart wrapper is dropped. The top
                     // header takes that part's header fields in place of Content-Type, and the
-                    // body becomes that part's content. This relies on replaceHeaderValue1 and
-                    // replaceHeaderValue2 holding the last kept part.
-                    if (deleteAttachmentCount <= 1) {
+                    // body becomes that part's content. This relies on lastPartHeader and
+                    // lastPartBody holding the last kept part.
+                    if (keptPartCount <= 1) {
                         string[] fldArr = AwMessageProcessing.ConvertToFieldArray(headerBuffer.ToString());
                         headerBuffer.Length = 0;
                         messageBuffer.Length = 0;
                         for (int i = 0; i < fldArr.Length; i++) {
                             if (fldArr[i].StartsWith("Content-Type")) {
-                                headerBuffer.Append(replaceHeaderValue1);
+                                headerBuffer.Append(lastPartHeader);
                             } else if ((fldArr[i].StartsWith("Content-Transfer-Encoding") == true) || 
                                 (fldArr[i].StartsWith("Content-Disposition") == true) ||
                                 (fldArr[i] == "")) {
@@ -474,7 +473,7 @@ namespace SolvoZa {
                                 headerBuffer.Append(fldArr[i] + "\r\n");
                             }
                         }
-                        messageBuffer.Append(replaceHeaderValue2);
+                        messageBuffer.Append(lastPartBody);
                     }
                 }
                 
@@ -486,7 +485,7 @@ namespace SolvoZa {
                 // writing.
                 GC.Collect(); GC.WaitForPendingFinalizers();
                 
-                if (two_or_less == true) {
+                if (attachmentDeleted == true) {
                     // The last write time is saved before the rewrite and restored after, because
                     // SetupMdbDataFromSrcMessage uses it as the received date, md1_date3.
                     DateTime ct = System.IO.File.GetLastWriteTime(srcMessagePath);
@@ -506,8 +505,8 @@ namespace SolvoZa {
             if (contentTypeValue.IndexOf("text/html") >= 0) {
                 return fileNum.ToString() + "-HTML.htm";
             }
-            string[] strArray2 = contentTypeValue.Trim().Split(new char[] { ' ' });
-            string fileName = strArray2[0].Split(new char[] { ';' })[0];
+            string[] parts = contentTypeValue.Trim().Split(new char[] { ' ' });
+            string fileName = parts[0].Split(new char[] { ';' })[0];
             fileName = fileName.Replace("/", "-");
             if (fileName == "") {
                 fileName = "file";
@@ -535,7 +534,7 @@ namespace SolvoZa {
                 double timeDiffer = 0;
                 if (tm != "") {
                     string opeString = tm.Substring(0, 1);
-                    timeDiffer = double.Parse(int.Parse(tm.Substring(1, 2)).ToString());
+                    timeDiffer = int.Parse(tm.Substring(1, 2));
                     if (tm.Length == 5) {
                         if (tm.Substring(3, 2) == "30") {
                             timeDiffer += 0.5;
@@ -675,8 +674,8 @@ namespace SolvoZa {
         private static void OpenOrSaveAttachment(Guid id, bool eml, AppPartMessageListViewItemTag lviTag, bool isOpenMode) {
             Cursor.Current = Cursors.WaitCursor;
             if (AppCommon.GetSrcMessageExists(id, eml) == false) {
-                string message2 = "The source message is not found.    ";
-                MessageBox.Show(message2, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                string message = "The source message is not found.    ";
+                MessageBox.Show(message, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 return;
             }
             System.Text.Encoding srcEnc = AppCommon.GetSrcMessageEncoding(id, eml);
@@ -706,8 +705,8 @@ namespace SolvoZa {
                         break;
                 }
             } catch {
-                string message2 = "Cannot decode a message.    ";
-                MessageBox.Show(message2, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                string message = "Cannot decode a message.    ";
+                MessageBox.Show(message, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 Cursor.Current = Cursors.Default;
                 return;
             }
@@ -730,8 +729,8 @@ namespace SolvoZa {
                     // Mono's shell execute never reaches the opener, so xdg-open gets the full path.
                     Process.Start("xdg-open", "\"" + System.IO.Path.GetFullPath(destinationFilePath) + "\"");
                 } catch {
-                    string message2 = "Cannot open a file.    ";
-                    MessageBox.Show(message2, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    string message = "Cannot open a file.    ";
+                    MessageBox.Show(message, "Element Mail", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
             } else {
                 string saveFilePath = AwFileDialog.GetSaveFileName("Save", "", destinationFilePath, "");
