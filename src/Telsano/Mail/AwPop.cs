@@ -462,11 +462,11 @@ namespace Telsano.Mail
 			} // if (cmd.StartsWith("+OK"))
 
 			//取得したメッセージの最後にある "\r\n.\r\n" を捨てる
-			int j	= AwPop.CRLF.Length + AwPop.CRLF.Length + 1;
+			int footerSize	= AwPop.CRLF.Length + AwPop.CRLF.Length + 1;
 			
-			// j is 2+2+1 = 5, the length of the trailing "\r\n.\r\n". A body "abc\r\n.\r\n"
+			// footerSize is 2+2+1 = 5, the length of the trailing "\r\n.\r\n". A body "abc\r\n.\r\n"
 			// therefore yields "abc".
-			return cmd.Substring(0, cmd.Length - j);
+			return cmd.Substring(0, cmd.Length - footerSize);
 		} // public string ReceiveMessage(int targetNum, System.Text.Encoding enc)
 
 
@@ -633,10 +633,10 @@ namespace Telsano.Mail
 			} // if (cmd.StartsWith("+OK"))
 
 			//取得したメッセージの最後にある "\r\n.\r\n" を捨てる
-			int j	= AwPop.CRLF.Length + AwPop.CRLF.Length + 1;
+			int footerSize	= AwPop.CRLF.Length + AwPop.CRLF.Length + 1;
 			
 			// Removes the 5-character "\r\n.\r\n" terminator, in the same way as ReceiveMessage.
-			return cmd.Substring(0, cmd.Length - j);
+			return cmd.Substring(0, cmd.Length - footerSize);
 		} // public string ReceiveMessageHeader(int targetNum, System.Text.Encoding enc)
 
 

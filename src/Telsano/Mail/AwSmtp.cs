@@ -177,7 +177,7 @@ namespace Telsano.Mail
 
                 } while (!responseString.EndsWith(CRLF));
 
-                string responseText = responseString.Substring(0, 3);
+                string responseCode = responseString.Substring(0, 3);
 
                 if (responseString.Substring(3, 1) != "-")
                 {
@@ -185,7 +185,7 @@ namespace Telsano.Mail
                 }
 
                 // Multi-line response: read until CRLF + code + space
-                while (responseString.IndexOf(CRLF + responseText + " ", 0) == -1)
+                while (responseString.IndexOf(CRLF + responseCode + " ", 0) == -1)
                 {
                     do
                     {
@@ -215,7 +215,7 @@ namespace Telsano.Mail
         /// </summary>
         public bool Close()
         {
-            bool flag = true;
+            bool result = true;
             //COMMAND 
             //接続を終了する。(QUIT)
             sendCommandText("QUIT" + CRLF);
@@ -226,7 +226,7 @@ namespace Telsano.Mail
             }
             catch
             {
-                flag = false;
+                result = false;
             }
             finally
             {
@@ -236,14 +236,14 @@ namespace Telsano.Mail
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            return flag;
+            return result;
         }
         /// <summary>
         /// Make a connection with SMTP server. 
         /// </summary>
         public bool Connect()
         {
-            bool flag = true;
+            bool result = true;
 
             if (_server == "")
             {
@@ -279,7 +279,7 @@ namespace Telsano.Mail
             //RESPONSE CHECK 
             if (!receiveResponseText().StartsWith("220"))
             {
-                flag = false;
+                result = false;
             }
 
             if (!_auth)
@@ -290,7 +290,7 @@ namespace Telsano.Mail
                 
                 if (!receiveResponseText().StartsWith("250"))
                 {
-                    flag = false;
+                    result = false;
                 }
             }
             else
@@ -303,7 +303,7 @@ namespace Telsano.Mail
 
                 if (!response.StartsWith("250"))
                 {
-                    flag = false;
+                    result = false;
                 }
                 //応答文にAUTHに関する記述が含まれる場合
                 // The AUTH line may also be the last one, "250 AUTH ...".
@@ -328,7 +328,7 @@ namespace Telsano.Mail
                             // Only a 334 reply carries a challenge to answer.
                             if (!response.StartsWith("334"))
                             {
-                                flag = false;
+                                result = false;
                             }
                             else
                             {
@@ -347,14 +347,14 @@ namespace Telsano.Mail
 
                             if (!receiveResponseText().StartsWith("334"))
                             {
-                                flag = false;
+                                result = false;
                             }
 
                             sendCommandText(System.Convert.ToBase64String(Encoding.ASCII.GetBytes(_userId)) + CRLF);
 
                             if (!receiveResponseText().StartsWith("334"))
                             {
-                                flag = false;
+                                result = false;
                             }
                             sendCommandText(System.Convert.ToBase64String(Encoding.ASCII.GetBytes(_password)) + CRLF);
 
@@ -388,19 +388,19 @@ namespace Telsano.Mail
 
                 // No 235 is awaited after a failure, or when no mechanism was tried and nothing
                 // was sent.
-                if (!flag || !comp || !receiveResponseText().StartsWith("235"))
+                if (!result || !comp || !receiveResponseText().StartsWith("235"))
                 {
-                    flag = false;
+                    result = false;
                 }
             }
 
-            if (!flag)
+            if (!result)
             {
                 // Sends QUIT and closes the connection.
                 Close();
             }
 
-            return flag;
+            return result;
         }
         /// <summary>
         /// The connection is stopped compulsorily. 
@@ -456,7 +456,7 @@ namespace Telsano.Mail
             {
                 return false;
             }
-            bool flag = true;
+            bool result = true;
 
             AwMessageRead mifm = new AwMessageRead(message, enc);
 
@@ -517,7 +517,7 @@ namespace Telsano.Mail
                 //Response check 
                 if (!receiveResponseText().StartsWith("250"))
                 {
-                    flag = false;
+                    result = false;
                 }
 
                 //Fundamental command RCPT TO 
@@ -527,7 +527,7 @@ namespace Telsano.Mail
 
                     if (!receiveResponseText().StartsWith("250"))
                     {
-                        flag = false;
+                        result = false;
                     }
                 }
 
@@ -537,7 +537,7 @@ namespace Telsano.Mail
 
                     if (!receiveResponseText().StartsWith("250"))
                     {
-                        flag = false;
+                        result = false;
                     }
                 }
 
@@ -547,7 +547,7 @@ namespace Telsano.Mail
 
                     if (!receiveResponseText().StartsWith("250"))
                     {
-                        flag = false;
+                        result = false;
                     }
                 }
 
@@ -557,7 +557,7 @@ namespace Telsano.Mail
                 //Response check 
                 if (!receiveResponseText().StartsWith("354"))
                 {
-                    flag = false;
+                    result = false;
                 }
                 //Message sending 
                 sendMessageText(sendMessage + CRLF + "." + CRLF, enc);
@@ -565,20 +565,20 @@ namespace Telsano.Mail
                 //Response check 
                 if (!receiveResponseText().StartsWith("250"))
                 {
-                    flag = false;
+                    result = false;
                 }
 
             }
             catch
             {
-                flag = false;
+                result = false;
             }
 
-            return flag;
+            return result;
         }
         private bool sendMessageText(string text, System.Text.Encoding enc)
         {
-            bool flag = true;
+            bool result = true;
 
             if (_stream == null)
             {
@@ -605,9 +605,9 @@ namespace Telsano.Mail
             }
             catch
             {
-                flag = false;
+                result = false;
             }
-            return flag;
+            return result;
         }
     }
 }
