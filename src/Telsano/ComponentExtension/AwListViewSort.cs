@@ -53,15 +53,15 @@ namespace Telsano.ComponentExtension
 
 					case AwListViewColumnType.Numeric:
 						// 数値として扱う
-						double double1 = double.Parse(lvItem1.SubItems[_columnIndex].Text) - double.Parse( lvItem2.SubItems[_columnIndex].Text);
+						double difference = double.Parse(lvItem1.SubItems[_columnIndex].Text) - double.Parse( lvItem2.SubItems[_columnIndex].Text);
 
 						//おおきかったら
-						if( double1 > 0)
+						if( difference > 0)
 						{
 							retVal = 1;
 						}
 						//ちいさかったら
-						else if( double1 < 0)
+						else if( difference < 0)
 						{
 							retVal = -1;
 						}

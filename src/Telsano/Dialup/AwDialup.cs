@@ -174,9 +174,9 @@ namespace Telsano.Dialup
 				if (0 < cEntries)
 				{
 					_entryNames = new string[ras_entryNames.Length];
-					for (int i2 = 0; i2 < ras_entryNames.Length; i2++)
+					for (int i = 0; i < ras_entryNames.Length; i++)
 					{
-						_entryNames[i2] = ras_entryNames[i2].szEntryName;
+						_entryNames[i] = ras_entryNames[i].szEntryName;
 					}
 				}
 				else
@@ -195,9 +195,9 @@ namespace Telsano.Dialup
 				if (0 < cEntries)
 				{
 					ras_entryNames_95 = new RASENTRYNAME_95[cEntries];
-					for (int i3 = 0; i3 < ras_entryNames_95.Length; i3++)
+					for (int i = 0; i < ras_entryNames_95.Length; i++)
 					{
-						ras_entryNames_95[i3].dwSize = entrySize;
+						ras_entryNames_95[i].dwSize = entrySize;
 					}
 
 					RasEnumEntries(null, null, ras_entryNames_95, ref cb, out cEntries);
@@ -239,7 +239,7 @@ namespace Telsano.Dialup
 		private void getStateInfo()
 		{
 			int cb = 0;
-			int returnValue = 0;
+			int connectionCount = 0;
 
 			if (_isConnected)
 			{
@@ -254,11 +254,11 @@ namespace Telsano.Dialup
 					if (_isWin32NT)
 					{
 						cb = _rasconn_NT.dwSize;
-						RasEnumConnections(ref _rasconn_NT, ref cb, out returnValue);
+						RasEnumConnections(ref _rasconn_NT, ref cb, out connectionCount);
 						
 						// A connection count of zero means the line has dropped. The object marks
 						// itself disconnected and keeps the last statistics it read.
-						if (returnValue == 0)
+						if (connectionCount == 0)
 						{
 							_isConnected = false;
 							return;
@@ -274,8 +274,8 @@ namespace Telsano.Dialup
 					else
 					{
 						cb = _rasconn_95.dwSize;
-						RasEnumConnections(ref _rasconn_95, ref cb, out returnValue);
-						if (returnValue == 0)
+						RasEnumConnections(ref _rasconn_95, ref cb, out connectionCount);
+						if (connectionCount == 0)
 						{
 							_isConnected = false;
 							return;

@@ -24,7 +24,7 @@ namespace Telsano.IO
 		/// </summary>
 		private BffStyles _publicOptions = BffStyles.RestrictToFilesystem | BffStyles.RestrictToDomain;
 		private string _selectedDirectory = String.Empty;
-		private AwFolderId _startLocation = 0;
+		private AwFolderId _startLocation = AwFolderId.Desktop;
 		private string _title = String.Empty;
 
 		[DllImport("user32.DLL")]

@@ -268,9 +268,9 @@ namespace Telsano.Text
 							// Character counts for multibyte runs come from bytes divided by bytes
 							// per character, e.g. 5 bytes left with 2-byte characters -> 2
 							// characters.
-							adjLinedText.Append(srcParts[i].Substring(0, (int)Math.Floor((double)((double)spaceNum / (double)srcPartsAveByte[i]))) + _nl);
+							adjLinedText.Append(srcParts[i].Substring(0, (int)Math.Floor((double)spaceNum / (double)srcPartsAveByte[i])) + _nl);
 
-							tmpWordCount = (int)Math.Floor((double)((double)spaceNum / (double)srcPartsAveByte[i]));
+							tmpWordCount = (int)Math.Floor((double)spaceNum / (double)srcPartsAveByte[i]);
 							for(;;)
 							{
 								//1行に収まる文字数なら終了する
@@ -281,7 +281,7 @@ namespace Telsano.Text
 								else
 								{
 									//分割して代入
-									int wordInByteLength = (int)Math.Floor((double)((double)lineMaxByte / (double)srcPartsAveByte[i]));
+									int wordInByteLength = (int)Math.Floor((double)lineMaxByte / (double)srcPartsAveByte[i]);
 									// Stops when a full slice would go past the end of the run.
 									if(tmpWordCount + wordInByteLength > srcParts[i].Length)
 										break;

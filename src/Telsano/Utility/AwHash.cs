@@ -71,13 +71,13 @@ namespace Telsano.Utility
 
 			StringBuilder tmpHashString = new StringBuilder(); 
 			SHA1Managed hashAlgorithm = new SHA1Managed();
-			byte[] hashValueFromFile;
+			byte[] hashValue;
 
-			hashValueFromFile = hashAlgorithm.ComputeHash(srcValue);
+			hashValue = hashAlgorithm.ComputeHash(srcValue);
 	
 			// Each byte becomes two lowercase hex digits, e.g. 0x0A -> "0a".
-			for(int i = 0; i < hashValueFromFile.Length; i++)
-				tmpHashString.Append(hashValueFromFile[i].ToString("x2"));
+			for(int i = 0; i < hashValue.Length; i++)
+				tmpHashString.Append(hashValue[i].ToString("x2"));
 
 			return(tmpHashString.ToString());
 		}
