@@ -431,13 +431,13 @@ namespace dao
 		/// </summary>
 		private static object csvValue(string text, DataTypeEnum type)
 		{
-			bool flag;
+			bool value;
 			if (text == "")
 				return DBNull.Value;
 			switch (type)
 			{
 				case DataTypeEnum.dbBoolean:
-					return bool.TryParse(text, out flag) ? flag : long.Parse(text) != 0;
+					return bool.TryParse(text, out value) ? value : long.Parse(text) != 0;
 				case DataTypeEnum.dbByte:
 				case DataTypeEnum.dbInteger:
 				case DataTypeEnum.dbLong:
