@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Telsano's self-contained calls (L5's AwBase64, L8's AwFileDialog, L9's AwFileProcessing, L10).
+	// Telsano's self-contained calls: AwBase64, AwFileDialog, AwFileProcessing and the small utilities.
 	public class LibraryTests : IDisposable
 	{
 		private readonly string _dir = Path.Combine(Path.GetTempPath(), "libtests-" + Guid.NewGuid().ToString("N"));

@@ -32,7 +32,7 @@ namespace Tests
 			}
 		}
 
-		// L1, L2: a message written by AwMessageWrite comes back the same through AwMessageRead.
+		// A message written by AwMessageWrite comes back the same through AwMessageRead.
 		[Theory]
 		[InlineData("utf-8", AwHeaderEncodingType.B, AwHeaderEncodingType.RFC2231, AwContentTransferEncodingType.Base64, AwContentTransferEncodingType.Base64)]
 		[InlineData("utf-8", AwHeaderEncodingType.Q, AwHeaderEncodingType.B, AwContentTransferEncodingType.Quoted_Printable, AwContentTransferEncodingType.Quoted_Printable)]
@@ -141,7 +141,7 @@ namespace Tests
 			"abc\r\n" +
 			"--outer+b(1)--\r\n";
 
-		// L2: a received multipart message with a nested multipart, an HTML part and attachments.
+		// A received multipart message with a nested multipart, an HTML part and attachments.
 		[Fact]
 		public void ReadReceivedMultipart()
 		{
@@ -185,7 +185,7 @@ namespace Tests
 			Assert.Equal("test", again.Header.GetFieldValue("X-Mailer"));
 		}
 
-		// L5: quoted-printable keeps lines within 76 characters and gives the bytes back.
+		// Quoted-printable keeps lines within 76 characters and gives the bytes back.
 		[Theory]
 		[InlineData("", "")]
 		[InlineData("a=b\r\n", "a=3Db\r\n")]
@@ -201,7 +201,7 @@ namespace Tests
 			Assert.Equal("a=b=cd", Encoding.ASCII.GetString(qp.DecodeToBytes("a=3db=c=\nd=\r\n")));
 		}
 
-		// L1: folding of long plain text and dot-stuffing, as the message text carries them.
+		// Folding of long plain text and dot-stuffing, as the message text carries them.
 		[Fact]
 		public void FoldingAndDots()
 		{

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-	// AppCommon's calls on stored messages (M1-M6), on messages stored in the program's SrcMessage folder.
+	// AppCommon's calls on stored messages, on messages stored in the program's SrcMessage folder.
 	public class MessageStoreTests
 	{
 		const string Head = "From: \"Alice\" <alice@example.com>\nTo: bob@example.com, carol@example.com\nCc: dave@example.com\nSubject: Files\nDate: Tue, 1 Jul 2025 10:00:00 -0500\nMessage-ID: <m1@example.com>\nMIME-Version: 1.0\nContent-Type: multipart/mixed; boundary=\"b1\"\n\npreamble\n";
